@@ -6,7 +6,7 @@ using DataIO.Logger;
 using System.Threading;
 using System.IO;
 
-namespace AlgoSwdDesignDorrinorTraveo
+namespace AlgoSwdDesignIfnTraveo
 {
     public class AlgoSwdDesignTraveo :  IMicroBlaze
     {

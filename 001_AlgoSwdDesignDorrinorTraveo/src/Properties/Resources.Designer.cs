@@ -1,4 +1,4 @@
-namespace AlgoSwdDesignDorrinorTraveo.Properties {
+namespace AlgoSwdDesignIfnTraveo.Properties {
     
     
     /// <summary>
@@ -28,7 +28,7 @@ namespace AlgoSwdDesignDorrinorTraveo.Properties {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if ((resourceMan == null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("AlgoSwdDesignDorrinorTraveo.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("AlgoSwdDesignIfnTraveo.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

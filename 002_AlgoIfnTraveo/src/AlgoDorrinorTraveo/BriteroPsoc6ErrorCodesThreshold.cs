@@ -1,4 +1,4 @@
-namespace AlgoDorrinorTraveo
+namespace AlgoIfnTraveo
 {
 	/// <summary>
 	/// Masks cover bits 26-30, 20-25, 11-19 and 0-10 without overlapping.

@@ -1,4 +1,4 @@
-namespace AlgoDorrinorTraveo
+namespace AlgoIfnTraveo
 {
   /// <summary>
   /// Key properties sit at 0x00 and 0x40, 64 entries apart. One-entry flag positions follow from

@@ -1,4 +1,4 @@
-namespace AlgoDorrinorTraveo
+namespace AlgoIfnTraveo
 {
 	/// <summary>
 	/// UNKNOWN is zero, so default or uninitialised values read as undefined protection, never as a

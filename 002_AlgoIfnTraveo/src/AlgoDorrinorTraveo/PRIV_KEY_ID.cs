@@ -1,4 +1,4 @@
-namespace AlgoDorrinorTraveo
+namespace AlgoIfnTraveo
 {
 	/// <summary>
 	/// Defines the private key IDs

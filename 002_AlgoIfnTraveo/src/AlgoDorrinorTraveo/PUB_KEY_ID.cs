@@ -1,4 +1,4 @@
-namespace AlgoDorrinorTraveo
+namespace AlgoIfnTraveo
 {
   /// <summary>
   /// DATA is zero, so default(PUB_KEY_ID) already equals DATA.

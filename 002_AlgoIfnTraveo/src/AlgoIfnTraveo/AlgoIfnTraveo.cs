@@ -2,8 +2,7 @@ using AlgoBase;
 using AlgoFoundation;
 using AlgoIfnTraveo;
 using AlgoPhy;
-using AlbeRo.LumenX.Utilities;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -286,14 +285,14 @@ namespace AlgoIfnTraveo
             specificAttributes.Add("MaxDmaTransferSize", "1048576");
 
             Flash = new MainFlashOperation(name: "Main FLASH",
-                                              startAddress: this.SwdIfnTraveoParameters.MainFlashStartAddress,
-                                              rowCount: MainFlashRowCount,
+                                              memoryMapOffset: this.SwdIfnTraveoParameters.MainFlashStartAddress,
+                                              numUserPages: MainFlashRowCount,
                                               rowSize: this.SwdIfnTraveoParameters.MainFlashRowSize,
-                                              specificAttributes: specificAttributes,
-                                              fpgaApi: FpgaApiMb3V03,
-                                              swdTraveoParameters: SwdIfnTraveoParameters,
+                                              regionFeature: specificAttributes,
+                                              api: FpgaApiMb3V03,
+                                              parameters: SwdIfnTraveoParameters,
                                               ifnTraveoData: IfnTraveoData,
-                                              offset: 0x00000000, tableRowCount: 0);
+                                              posOffset: 0x00000000, negOffset: 0);
             /// 
             /// specific to add memory regions and pre/posst region operations 
             MemoryRegions.Add(Flash);
@@ -308,14 +307,14 @@ namespace AlgoIfnTraveo
             specificAttributes2.Add("MaxDmaTransferSize", "32768");
 
             Wflash = new WorkFlashOperation(name: "Work FLASH",
-                                              startAddress: this.SwdIfnTraveoParameters.WorkFlashStartAddress,
-                                              rowCount: WorkFlashRowCount,
+                                              memoryMapOffset: this.SwdIfnTraveoParameters.WorkFlashStartAddress,
+                                              numUserPages: WorkFlashRowCount,
                                               rowSize: this.SwdIfnTraveoParameters.WorkFlashRowSize,
-                                              specificAttributes: specificAttributes2,
-                                              fpgaApi: FpgaApiMb3V03,
-                                              swdTraveoParameters: SwdIfnTraveoParameters,
+                                              regionFeature: specificAttributes2,
+                                              api: FpgaApiMb3V03,
+                                              parameters: SwdIfnTraveoParameters,
                                               ifnTraveoData: IfnTraveoData,
-                                              offset: 0x00000000, 0);
+                                              posOffset: 0x00000000, 0);
             /// 
             /// specific to add memory regions and pre/posst region operations 
             MemoryRegions.Add(Wflash);
@@ -323,57 +322,57 @@ namespace AlgoIfnTraveo
             // Covers 0x17000800 to 0x17000FFF: 4 rows of 0x200 bytes. Each supervisory window must
             // stay inside the 0x8000-byte SFlash and must not overlap the others.
             SflashUserArea = new SFlashOperation(name: "Supervisory FLASH - User Area",
-                                              startAddress: this.SwdIfnTraveoParameters.SFlashStartAddress + 0x800U, 
-                                              rowCount: 0x4,
+                                              memoryMapOffset: this.SwdIfnTraveoParameters.SFlashStartAddress + 0x800U, 
+                                              numUserPages: 0x4,
                                               rowSize: 0x200,
-                                              specificAttributes: specificAttributes2,
-                                              fpgaApi: FpgaApiMb3V03,
-                                              swdTraveoParameters: SwdIfnTraveoParameters,
+                                              regionFeature: specificAttributes2,
+                                              api: FpgaApiMb3V03,
+                                              parameters: SwdIfnTraveoParameters,
                                               ifnTraveoData: IfnTraveoData);
             MemoryRegions.Add(SflashUserArea);
 
             // Covers one row from 0x17001A00 to 0x17001BFF.
             SflashNdAr = new SFlashOperation(name: "Supervisory FLASH - ND AR",
-                                              startAddress: this.SwdIfnTraveoParameters.SFlashStartAddress + 0x1A00U, 
-                                              rowCount: 0x1,
+                                              memoryMapOffset: this.SwdIfnTraveoParameters.SFlashStartAddress + 0x1A00U, 
+                                              numUserPages: 0x1,
                                               rowSize: 0x200,
-                                              specificAttributes: specificAttributes2,
-                                              fpgaApi: FpgaApiMb3V03,
-                                              swdTraveoParameters: SwdIfnTraveoParameters,
+                                              regionFeature: specificAttributes2,
+                                              api: FpgaApiMb3V03,
+                                              parameters: SwdIfnTraveoParameters,
                                               ifnTraveoData: IfnTraveoData);
             MemoryRegions.Add(SflashNdAr);
 
             // Covers 6 rows from 0x17006400 to 0x17006FFF.
             SflashPublicKey = new SFlashOperation(name: "Supervisory FLASH - Public Key ",
-                                              startAddress: this.SwdIfnTraveoParameters.SFlashStartAddress + 0x6400U, 
-                                              rowCount: 0x6,
+                                              memoryMapOffset: this.SwdIfnTraveoParameters.SFlashStartAddress + 0x6400U, 
+                                              numUserPages: 0x6,
                                               rowSize: 0x200,
-                                              specificAttributes: specificAttributes2,
-                                              fpgaApi: FpgaApiMb3V03,
-                                              swdTraveoParameters: SwdIfnTraveoParameters,
+                                              regionFeature: specificAttributes2,
+                                              api: FpgaApiMb3V03,
+                                              parameters: SwdIfnTraveoParameters,
                                               ifnTraveoData: IfnTraveoData);
             MemoryRegions.Add(SflashPublicKey);
 
             // Covers one row from 0x17007600 to 0x170077FF.
             SflashAppProt = new SFlashOperation(name: "Supervisory FLASH - App Prot ",
-                                              startAddress: this.SwdIfnTraveoParameters.SFlashStartAddress + 0x7600U,
-                                              rowCount: 0x1,
+                                              memoryMapOffset: this.SwdIfnTraveoParameters.SFlashStartAddress + 0x7600U,
+                                              numUserPages: 0x1,
                                               rowSize: 0x200,
-                                              specificAttributes: specificAttributes2,
-                                              fpgaApi: FpgaApiMb3V03,
-                                              swdTraveoParameters: SwdIfnTraveoParameters,
+                                              regionFeature: specificAttributes2,
+                                              api: FpgaApiMb3V03,
+                                              parameters: SwdIfnTraveoParameters,
                                               ifnTraveoData: IfnTraveoData);
             MemoryRegions.Add(SflashAppProt);
 
             // Covers one row from 0x17007C00 to 0x17007DFF. This is the highest window and ends
             // 0x200 bytes below the end of SFlash.
             SflashToc2 = new SFlashOperation(name: "Supervisory FLASH - TOC2 ",
-                                              startAddress: this.SwdIfnTraveoParameters.SFlashStartAddress + 0x7C00U, 
-                                              rowCount: 0x1,
+                                              memoryMapOffset: this.SwdIfnTraveoParameters.SFlashStartAddress + 0x7C00U, 
+                                              numUserPages: 0x1,
                                               rowSize: 0x200,
-                                              specificAttributes: specificAttributes2,
-                                              fpgaApi: FpgaApiMb3V03,
-                                              swdTraveoParameters: SwdIfnTraveoParameters,
+                                              regionFeature: specificAttributes2,
+                                              api: FpgaApiMb3V03,
+                                              parameters: SwdIfnTraveoParameters,
                                               ifnTraveoData: IfnTraveoData);
             MemoryRegions.Add(SflashToc2);
 

@@ -1,5 +1,5 @@
 using AlgoSwd;
-using AlbeRo.Logger;
+using DataIO.Logger;
 using System;
 using System.Text;
 
@@ -11,7 +11,7 @@ namespace AlgoIfnTraveo
     /// </summary>
     public class AlgoIfnTraveoData : MarshalByRefObject
     {
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
 
 
         public AlgoIfnTraveo Ref;
@@ -118,7 +118,7 @@ namespace AlgoIfnTraveo
         /// Returns null for a null buffer. With spaces, {0x1A, 0x02} becomes " 1A 02" with a
         /// leading space; without, it becomes "1A02".
         /// </summary>
-        public string ConvertByteToString(byte[] buffer, bool withSpaces = true)
+        public string ConvertByteToString(byte[] buffer, bool prefix = true)
         {
             if (buffer == null)
                 return null;
@@ -126,7 +126,7 @@ namespace AlgoIfnTraveo
             StringBuilder Sb = new StringBuilder();
             foreach (byte bytes in buffer)
             {
-                Sb.Append(withSpaces ? $" {bytes:X2}" : $"{bytes:X2}");
+                Sb.Append(prefix ? $" {bytes:X2}" : $"{bytes:X2}");
             }
 
             return Sb.ToString();

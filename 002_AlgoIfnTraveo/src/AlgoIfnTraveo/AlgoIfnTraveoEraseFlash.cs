@@ -1,8 +1,7 @@
 using AlgoFoundation;
 using AlgoPhy;
-using AlbeRo.AccessCommon;
-using AlbeRo.Logger;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Logger;
+using DataIO.Viper.DriverInterface.Driver;
 using System;
 using System.Collections.ObjectModel;
 
@@ -11,7 +10,7 @@ namespace AlgoIfnTraveo
     [System.Serializable]
     public class AlgoIfnTraveoEraseFlash : IRun
     {
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
 
         private readonly IAlgoFpgaApi _api;
         private SwdIfnTraveoParameters _params;

@@ -14,7 +14,6 @@ namespace AlgoIfnTraveo
 
     using DataIO.Logger;
     using DataIO.Viper.DriverInterface.Driver;
-    using DataIO.Viper.DriverInterface.Utility;
 
     using ViperExceptions;
 

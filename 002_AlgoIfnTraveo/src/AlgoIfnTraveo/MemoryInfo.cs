@@ -1,9 +1,9 @@
 using ViperExceptions;
 using AlgoFoundation;
 using AlgoSwd;
-using AlbeRo.Logger;
-using AlbeRo.Viper.DriverBase.Driver;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Logger;
+using DataIO.Viper.DriverBase.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 using System;
 using System.Collections.Generic;
 using AlgoPhy;
@@ -75,7 +75,7 @@ namespace AlgoIfnTraveo
     [System.Serializable]
     public class FlashWriteOperation : IConsumeDataV3
     {
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
 
         private readonly System.Diagnostics.Stopwatch _timer;
         private SwdIfnTraveoParameters _params;
@@ -242,7 +242,7 @@ namespace AlgoIfnTraveo
     [System.Serializable]
     public class FlashVerifyOperation : IConsumeDataV3
     {
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
 
         private SwdIfnTraveoParameters _params;
         private AlgoIfnTraveoCommands _ifnTraveoCommands;

@@ -2,20 +2,18 @@ using System;
 using System.Linq;
 using System.Text;
 using AlgoPhy;
-using AlgoSwd.SwdBriteroPsoc6;
-using AlgoSwdDesignTraveo;
 using System.Globalization;
 
-namespace AlgoDorrinorTraveo
+namespace AlgoIfnTraveo
 {
     /// <summary>
     /// Issues the debug-link and SROM syscalls for one device. Every step returns a layered
     /// BriteroPsoc6ErrorCode and passes the raw syscall result out through data32.
     /// </summary>
     [Serializable]
-    public class AlgoDorrinorTraveoCommands
+    public class AlgoIfnTraveoCommands
     {
-        public AlgoDorrinorTraveoData BriteroPsoc6Data;
+        public AlgoIfnTraveoData BriteroPsoc6Data;
 
         private const uint SysCallStatusMask = 0xF0000000;
         private const uint SysCallStatusSucceeded = 0xA0000000;
@@ -39,7 +37,7 @@ namespace AlgoDorrinorTraveo
         private const byte EFuseCustomerDataSize = 64;
 
 
-        public AlgoDorrinorTraveoCommands(AlgoDorrinorTraveoData briteroPsoc6Data)
+        public AlgoIfnTraveoCommands(AlgoIfnTraveoData briteroPsoc6Data)
         {
             BriteroPsoc6Data = briteroPsoc6Data;
         }
@@ -120,14 +118,14 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public uint WriteIO(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, uint addr32, uint data32, bool debug = false)
+        public uint WriteIO(SwdIfnTraveoParameters SwdIfnTraveoParameters, uint addr32, uint data32, bool debug = false)
         {
-            uint retValue = SwdDorrinorTraveoParameters.AlgoSwdDesignTraveo.SWD_WriteIO_BriteroPSoC6(addr32, data32, debug);
+            uint retValue = SwdIfnTraveoParameters.AlgoSwdDesignTraveo.SWD_WriteIO_BriteroPSoc6(addr32, data32, debug);
             return retValue;
         }
 
 
-        public uint ReadIO(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, uint addr32, out uint data32, bool debug = false)
+        public uint ReadIO(SwdIfnTraveoParameters SwdIfnTraveoParameters, uint addr32, out uint data32, bool debug = false)
         {
             uint retValue = 0;
             uint data = 0;
@@ -136,7 +134,7 @@ namespace AlgoDorrinorTraveo
             do
             {
                 data = 0;
-                retValue = SwdDorrinorTraveoParameters.AlgoSwdDesignTraveo.SWD_ReadIO_BriteroPsoc6(addr32, ref data, debug);
+                retValue = SwdIfnTraveoParameters.AlgoSwdDesignTraveo.SWD_ReadIO_BriteroPsoc6(addr32, ref data, debug);
                 retryCounter++;
 
                 // Only parity errors are retried, up to 3 attempts in total. Any other error, or
@@ -159,7 +157,7 @@ namespace AlgoDorrinorTraveo
         /// ERROR_OK. The syscall's own status word is returned in data32 for
         /// IsSystemCallStatusSuccess to check.
         /// </summary>
-        public BriteroPsoc6ErrorCode CallSromApi(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
+        public BriteroPsoc6ErrorCode CallSromApi(SwdIfnTraveoParameters SwdIfnTraveoParameters,
                                              uint callIdAndParams,
                                              uint sramAddr,
                                              bool debug,
@@ -178,12 +176,12 @@ namespace AlgoDorrinorTraveo
 
                 // The IPC addresses and ID are taken from the instance's own data, not from the
                 // data object passed to other methods. Both must describe the same device.
-                lErrorCode = SwdDorrinorTraveoParameters.AlgoSwdDesignTraveo.SWD_CallSromApi_BriteroPsoc6(callIdAndParams,
+                lErrorCode = SwdIfnTraveoParameters.AlgoSwdDesignTraveo.SWD_CallSromApi_BriteroPsoc6(callIdAndParams,
                                                                 sramAddr,
                                                                 BriteroPsoc6Data.AddressMemBaseIpc,
                                                                 BriteroPsoc6Data.AddressIpcIntrStruct,
                                                                 BriteroPsoc6Data.OffsetIpcStructLockStatus,
-                                                                ref lData,
+                                                                out lData,
                                                                 BriteroPsoc6Data.IpcId,
                                                                 debug);
 
@@ -215,7 +213,7 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public bool IsSystemCallStatusSuccess(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, uint data32)
+        public bool IsSystemCallStatusSuccess(SwdIfnTraveoParameters SwdIfnTraveoParameters, uint data32)
         {
             bool retValue = false;
             // Only the top nibble is checked. Any result with 0xA there counts as success,
@@ -226,21 +224,21 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ReadProtectionStage(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, out uint data32)
+        public BriteroPsoc6ErrorCode ReadProtectionStage(SwdIfnTraveoParameters SwdIfnTraveoParameters, out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             const bool bDebug = false;
 
-            uint ret_32 = ReadIO(SwdDorrinorTraveoParameters, 0x40210500, out data32, bDebug);
+            uint ret_32 = ReadIO(SwdIfnTraveoParameters, 0x40210500, out data32, bDebug);
             Console.WriteLine(" CPU Protection State @ 0x40210500 = {0}", data32);
 
-            ret_32 = ReadIO(SwdDorrinorTraveoParameters, 0x402020C4, out data32, bDebug);
+            ret_32 = ReadIO(SwdIfnTraveoParameters, 0x402020C4, out data32, bDebug);
             Console.WriteLine(" CPU Protection State @ 0x402020C4 = {0}", data32);
 
-            ret_32 = ReadIO(SwdDorrinorTraveoParameters, 0x402C082B, out data32, bDebug);
+            ret_32 = ReadIO(SwdIfnTraveoParameters, 0x402C082B, out data32, bDebug);
             Console.WriteLine(" CPU Protection State @ 0x402C082B = {0}", data32);
 
-            ret_32 = ReadIO(SwdDorrinorTraveoParameters, 0x402C082B, out data32, bDebug);
+            ret_32 = ReadIO(SwdIfnTraveoParameters, 0x402C082B, out data32, bDebug);
 
             if (ret_32 != 0)
             {
@@ -258,9 +256,9 @@ namespace AlgoDorrinorTraveo
         /// Check requested Silicon Id - the read-out value is compared to
         /// the given one and will return in case of an unexpected value
         /// </summary>
-        public BriteroPsoc6ErrorCode CheckSiliconID(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
+        public BriteroPsoc6ErrorCode CheckSiliconID(SwdIfnTraveoParameters SwdIfnTraveoParameters,
                                                 byte[] HexID,
-                                                AlgoDorrinorTraveoData BriteroPsoc6Data,
+                                                AlgoIfnTraveoData BriteroPsoc6Data,
                                                 out uint data32
                                                )
         {
@@ -270,7 +268,7 @@ namespace AlgoDorrinorTraveo
 
             data32 = 0;
             uint sysCallType0 = 0x00000001;
-            retValue = CallSromApi(SwdDorrinorTraveoParameters, sysCallType0, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
+            retValue = CallSromApi(SwdIfnTraveoParameters, sysCallType0, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
             data32 = lData;
 
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
@@ -279,21 +277,21 @@ namespace AlgoDorrinorTraveo
                 // both layers at once. This relies on each layer using separate bits in the enum.
                 retValue = BriteroPsoc6ErrorCode.ERROR_CHECK_SILICON_ID_TYPE0 | retValue;
             }
-            else if (!IsSystemCallStatusSuccess(SwdDorrinorTraveoParameters, lData))
+            else if (!IsSystemCallStatusSuccess(SwdIfnTraveoParameters, lData))
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_CHECK_SILICON_ID_TYPE0_SYSCALL_FAILURE;
             }
             else
             {
                 uint sysCallType1 = 0x00000101;
-                retValue = CallSromApi(SwdDorrinorTraveoParameters, sysCallType1, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData2);
+                retValue = CallSromApi(SwdIfnTraveoParameters, sysCallType1, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData2);
                 data32 = lData2;
 
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_CHECK_SILICON_ID_TYPE1 | retValue;
                 }
-                else if (!IsSystemCallStatusSuccess(SwdDorrinorTraveoParameters, lData2))
+                else if (!IsSystemCallStatusSuccess(SwdIfnTraveoParameters, lData2))
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_CHECK_SILICON_ID_TYPE1_SYSCALL_FAILURE;
                 }
@@ -326,7 +324,7 @@ namespace AlgoDorrinorTraveo
 
                     // An ID that is not in the table is not an error. Only the comparison against
                     // HexID below decides the result.
-                    bool bFoundAId = AlgoDorrinorTraveoConstants.IdToDeviceDescription.TryGetValue(BriteroPsoc6Data.chipSiliconID, out string theDeviceDescription);
+                    bool bFoundAId = AlgoIfnTraveoConstants.IdToDeviceDescription.TryGetValue(BriteroPsoc6Data.chipSiliconID, out string theDeviceDescription);
 
                     if (!bFoundAId)
                     {
@@ -361,13 +359,13 @@ namespace AlgoDorrinorTraveo
         /// <summary>
         /// Try to read the unique id from the device which is in virgin state.
         /// </summary>
-        public BriteroPsoc6ErrorCode ReadUniqueId(SwdDorrinorTraveoParameters swdDorrinorTraveoParameters, AlgoDorrinorTraveoData briteroPsoc6Data)
+        public BriteroPsoc6ErrorCode ReadUniqueId(SwdIfnTraveoParameters swdIfnTraveoParameters, AlgoIfnTraveoData briteroPsoc6Data)
         {
             // The buffer is one full 512-byte block because ReadFlash always reads SromBlockSize
             // bytes. Only chipUniqueID.Length bytes are kept.
             byte[] lData = new byte[512];
 
-            BriteroPsoc6ErrorCode retValue = ReadFlash(swdDorrinorTraveoParameters, swdDorrinorTraveoParameters.AddressChipUniqueId, 0, lData);
+            BriteroPsoc6ErrorCode retValue = ReadFlash(swdIfnTraveoParameters, swdIfnTraveoParameters.AddressChipUniqueId, 0, lData);
 
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
@@ -383,7 +381,7 @@ namespace AlgoDorrinorTraveo
         }
 
 
-        public BriteroPsoc6ErrorCode EnableWrite(SwdDorrinorTraveoParameters parameters)
+        public BriteroPsoc6ErrorCode EnableWrite(SwdIfnTraveoParameters parameters)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
@@ -422,7 +420,7 @@ namespace AlgoDorrinorTraveo
             return BriteroPsoc6ErrorCode.ERROR_OK;
         }
 
-        public BriteroPsoc6ErrorCode DisableWrite(SwdDorrinorTraveoParameters parameters)
+        public BriteroPsoc6ErrorCode DisableWrite(SwdIfnTraveoParameters parameters)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
@@ -464,7 +462,7 @@ namespace AlgoDorrinorTraveo
         /// <summary>
         /// Erase all flash of the device (currently using sectored erase)
         /// </summary>
-        public BriteroPsoc6ErrorCode EraseMainFlashBySector(SwdDorrinorTraveoParameters parameters, AlgoDorrinorTraveoData data, out uint data32)
+        public BriteroPsoc6ErrorCode EraseMainFlashBySector(SwdIfnTraveoParameters parameters, AlgoIfnTraveoData data, out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             data32 = 0;
@@ -496,7 +494,7 @@ namespace AlgoDorrinorTraveo
 
             return retValue;
         }
-        public BriteroPsoc6ErrorCode EraseWorkFlashBySector(SwdDorrinorTraveoParameters parameters, AlgoDorrinorTraveoData data, out uint data32)
+        public BriteroPsoc6ErrorCode EraseWorkFlashBySector(SwdIfnTraveoParameters parameters, AlgoIfnTraveoData data, out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             data32 = 0;
@@ -526,7 +524,7 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        private uint DoSectorErase(SwdDorrinorTraveoParameters parameters, AlgoDorrinorTraveoData data, UInt32 address, out BriteroPsoc6ErrorCode retValue, out uint data32)
+        private uint DoSectorErase(SwdIfnTraveoParameters parameters, AlgoIfnTraveoData data, UInt32 address, out BriteroPsoc6ErrorCode retValue, out uint data32)
         {
             retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             uint lData = 0xdead;
@@ -575,7 +573,7 @@ namespace AlgoDorrinorTraveo
             // and the syscall status are reported only through retValue.
             return lStatus;
         }
-        public BriteroPsoc6ErrorCode EraseFlashBySector(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, AlgoDorrinorTraveoData BriteroPsoc6Data, uint flashSize, uint mainFlashRowSize, uint mainFlashRowsPerSector, out uint data32)
+        public BriteroPsoc6ErrorCode EraseFlashBySector(SwdIfnTraveoParameters SwdIfnTraveoParameters, AlgoIfnTraveoData BriteroPsoc6Data, uint flashSize, uint mainFlashRowSize, uint mainFlashRowsPerSector, out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             uint lStatus = 0;
@@ -588,7 +586,7 @@ namespace AlgoDorrinorTraveo
             data32 = 0;
             for (uint i = 0; i < noOfSectorToBeErased; i++)
             {
-                lStatus = WriteIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x14000100);
+                lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x14000100);
                 if (lStatus != 0)
                 {
                     retValue = BriteroPsoc6ErrorCode.L3_ERROR_ERASE_SECTOR_FLASH_SROM_API | GetLevel1ErrorCode(lStatus);
@@ -597,13 +595,13 @@ namespace AlgoDorrinorTraveo
                 // Sector addresses always start at 0x10000000 here, whatever the device's main
                 // flash start address is.
                 uint sectorAddress = 0x10000000 + (i * sectorSize);
-                lStatus = WriteIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, sectorAddress);
+                lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, sectorAddress);
                 if (lStatus != 0)
                 {
                     retValue = BriteroPsoc6ErrorCode.L3_ERROR_ERASE_SECTOR_ADDRESSED_TOBE_ERASED | GetLevel1ErrorCode(lStatus);
                     return retValue;
                 }
-                retValue = CallSromApi(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
+                retValue = CallSromApi(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
                 data32 = lData;
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
@@ -611,7 +609,7 @@ namespace AlgoDorrinorTraveo
                     return retValue;
                 }
 
-                if (!IsSystemCallStatusSuccess(SwdDorrinorTraveoParameters, lData))
+                if (!IsSystemCallStatusSuccess(SwdIfnTraveoParameters, lData))
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_SECTOR_ERASE_FLASH_SYSCALL_FAILURE;
                     return retValue;
@@ -621,13 +619,13 @@ namespace AlgoDorrinorTraveo
 
             return retValue;
         }
-        public BriteroPsoc6ErrorCode ProgramFlash(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, AlgoDorrinorTraveoData BriteroPsoc6Data, uint FlashStartAddr, uint sliceNumber, byte[] Data, uint Code, out uint data32)
+        public BriteroPsoc6ErrorCode ProgramFlash(SwdIfnTraveoParameters SwdIfnTraveoParameters, AlgoIfnTraveoData BriteroPsoc6Data, uint FlashStartAddr, uint sliceNumber, byte[] Data, uint Code, out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             uint lStatus = 0;
             data32 = 0;
 
-            lStatus = WriteIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, Code);
+            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, Code);
 
             if (0 != lStatus)
             {
@@ -639,7 +637,7 @@ namespace AlgoDorrinorTraveo
 
             uint NumBytes = 0x10106;
 
-            lStatus = WriteIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, NumBytes);
+            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, NumBytes);
 
             if (0 != lStatus)
             {
@@ -649,7 +647,7 @@ namespace AlgoDorrinorTraveo
 
             // Write flash start address
 
-            lStatus = WriteIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 8, FlashStartAddr);
+            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 8, FlashStartAddr);
 
             if (0 != lStatus)
             {
@@ -661,7 +659,7 @@ namespace AlgoDorrinorTraveo
 
             uint DataAddress = BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 16;
 
-            lStatus = WriteIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 12, DataAddress);
+            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 12, DataAddress);
 
             if (0 != lStatus)
             {
@@ -681,7 +679,7 @@ namespace AlgoDorrinorTraveo
                     ((uint)Data[(SromBlockSize * sliceNumber) + i + 1] << 8) +
                     ((uint)Data[(SromBlockSize * sliceNumber) + i]);
 
-                lStatus = WriteIO(SwdDorrinorTraveoParameters, (uint)(DataAddress + i), uiData);
+                lStatus = WriteIO(SwdIfnTraveoParameters, (uint)(DataAddress + i), uiData);
 
                 if (0 != lStatus)
                 {
@@ -695,7 +693,7 @@ namespace AlgoDorrinorTraveo
             // The scratch address is passed both as the call word and as the parameter area. The
             // device then reads its command from the words written above, so all of those writes
             // must finish before this call.
-            retValue = CallSromApi(SwdDorrinorTraveoParameters,
+            retValue = CallSromApi(SwdIfnTraveoParameters,
                                    BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress,
                                    BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out data);
 
@@ -705,7 +703,7 @@ namespace AlgoDorrinorTraveo
             {
                 retValue = BriteroPsoc6ErrorCode.L3_ERROR_PROGRAM_FLASH | retValue;
             }
-            else if (!IsSystemCallStatusSuccess(SwdDorrinorTraveoParameters, data))
+            else if (!IsSystemCallStatusSuccess(SwdIfnTraveoParameters, data))
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_PROGRAM_FLASH_SYSCALL_FAILURE;
             }
@@ -714,13 +712,13 @@ namespace AlgoDorrinorTraveo
 
             return retValue;
         }
-        public BriteroPsoc6ErrorCode VerifyFlash(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, uint FlashStartAddr, byte[] DataToBeVerified)
+        public BriteroPsoc6ErrorCode VerifyFlash(SwdIfnTraveoParameters SwdIfnTraveoParameters, uint FlashStartAddr, byte[] DataToBeVerified)
         {
             MbApiResponse ReadBlockStatus = new MbApiResponse();
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             // The comparison covers one 512-byte block from index 0 of DataToBeVerified.
-            ReadBlockStatus = SwdDorrinorTraveoParameters.AlgoSwdDesignTraveo.SWD_VerifyBlockBriteroPsoc6(FlashStartAddr,
+            ReadBlockStatus = SwdIfnTraveoParameters.AlgoSwdDesignTraveo.SWD_VerifyBlockBriteroPsoc6(FlashStartAddr,
                                     DataToBeVerified,
                                     0,
                                     SromBlockSize);
@@ -736,11 +734,11 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode VerifyFlashDma(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, uint FlashStartAddr, uint length)
+        public BriteroPsoc6ErrorCode VerifyFlashDma(SwdIfnTraveoParameters SwdIfnTraveoParameters, uint FlashStartAddr, uint length)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_OK;
 
-            MbApiResponse ReadBlockStatus = SwdDorrinorTraveoParameters.AlgoSwdDesignTraveo.SWD_VerifyBlockBriteroPsoc6Dma(FlashStartAddr, length);
+            MbApiResponse ReadBlockStatus = SwdIfnTraveoParameters.AlgoSwdDesignTraveo.SWD_VerifyBlockBriteroPsoc6Dma(FlashStartAddr, length);
 
             if (ReadBlockStatus.Fail)
             {
@@ -750,11 +748,11 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode VerifyFlashDmaDword(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, uint FlashStartAddr, uint length)
+        public BriteroPsoc6ErrorCode VerifyFlashDmaDword(SwdIfnTraveoParameters SwdIfnTraveoParameters, uint FlashStartAddr, uint length)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_OK;
 
-            MbApiResponse ReadBlockStatus = SwdDorrinorTraveoParameters.AlgoSwdDesignTraveo.SWD_VerifyBlockBriteroPsoc6DmaDword(FlashStartAddr, length);
+            MbApiResponse ReadBlockStatus = SwdIfnTraveoParameters.AlgoSwdDesignTraveo.SWD_VerifyBlockBriteroPsoc6DmaDword(FlashStartAddr, length);
 
             if (ReadBlockStatus.Fail)
             {
@@ -764,14 +762,14 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ReadFlash(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, uint FlashStartAddr, uint offset, byte[] DataToBeRead)
+        public BriteroPsoc6ErrorCode ReadFlash(SwdIfnTraveoParameters SwdIfnTraveoParameters, uint FlashStartAddr, uint offset, byte[] DataToBeRead)
         {
             uint Status = 0;
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             // The read length is always one 512-byte block, so DataToBeRead must have room for
             // offset + 512 bytes.
-            Status = SwdDorrinorTraveoParameters.AlgoSwdDesignTraveo.SWD_ReadBlockBriteroPsoc6(FlashStartAddr,
+            Status = SwdIfnTraveoParameters.AlgoSwdDesignTraveo.SWD_ReadBlockBriteroPsoc6(FlashStartAddr,
                                                                     DataToBeRead,
                                                                     offset ,
                                                                     SromBlockSize);
@@ -786,12 +784,12 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ReadFlashDma(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, uint flashStartAddress, uint length, byte[] data)
+        public BriteroPsoc6ErrorCode ReadFlashDma(SwdIfnTraveoParameters SwdIfnTraveoParameters, uint flashStartAddress, uint length, byte[] data)
         {
             uint Status = 0;
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
-            Status = SwdDorrinorTraveoParameters.AlgoSwdDesignTraveo.SWD_ReadBlockBriteroPsoc6Dma(flashStartAddress,
+            Status = SwdIfnTraveoParameters.AlgoSwdDesignTraveo.SWD_ReadBlockBriteroPsoc6Dma(flashStartAddress,
                                                                     length,
                                                                     data);
             if (Status != 0)
@@ -805,8 +803,8 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ReadFuseByte(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                              AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode ReadFuseByte(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                              AlgoIfnTraveoData BriteroPsoc6Data,
                                               uint byteAddr,
                                               out byte DataToBeRead,
                                               out uint data32)
@@ -822,7 +820,7 @@ namespace AlgoDorrinorTraveo
             // address of 0x10000 or more would carry into the top byte.
             sysCallType += (uint)byteAddr << 8;
 
-            retValue = CallSromApi(SwdDorrinorTraveoParameters, sysCallType, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
+            retValue = CallSromApi(SwdIfnTraveoParameters, sysCallType, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
             data32 = lData;
 
 
@@ -830,7 +828,7 @@ namespace AlgoDorrinorTraveo
             {
                 retValue = BriteroPsoc6ErrorCode.L3_ERROR_READ_EFUSE_BYTE | retValue;
             }
-            else if (!IsSystemCallStatusSuccess(SwdDorrinorTraveoParameters, lData))
+            else if (!IsSystemCallStatusSuccess(SwdIfnTraveoParameters, lData))
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_BYTE_SYSCALL_FAILURE;
             }
@@ -842,8 +840,8 @@ namespace AlgoDorrinorTraveo
             }
             return retValue;
         }
-        public BriteroPsoc6ErrorCode BlowFuseBit(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                             AlgoDorrinorTraveoData BriteroPsoc6Data, uint eFuseOffset,
+        public BriteroPsoc6ErrorCode BlowFuseBit(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                             AlgoIfnTraveoData BriteroPsoc6Data, uint eFuseOffset,
                                              uint bitPosition, out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
@@ -869,14 +867,14 @@ namespace AlgoDorrinorTraveo
             // 0x010B1201. Bit positions above 7 are masked to their low 3 bits.
             sysCallType += (((UInt32)(eFuseOffset << 16) & 0xFF0000) + (((UInt32)sysCallAdditionalParam << 12) & 0xF000) + (((UInt32)bitPosition << 8) & 0x0700));
 
-            retValue = CallSromApi(SwdDorrinorTraveoParameters, sysCallType, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
+            retValue = CallSromApi(SwdIfnTraveoParameters, sysCallType, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
             data32 = lData;
 
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 retValue = BriteroPsoc6ErrorCode.L3_ERROR_BLOW_EFUSE_BYTE | retValue;
             }
-            else if (!IsSystemCallStatusSuccess(SwdDorrinorTraveoParameters, lData))
+            else if (!IsSystemCallStatusSuccess(SwdIfnTraveoParameters, lData))
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_BLOW_EFUSE_BYTE_SYSCALL_FAILURE;
             }
@@ -886,8 +884,8 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ReadFuseCustomerDataSection(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                             AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode ReadFuseCustomerDataSection(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                             AlgoIfnTraveoData BriteroPsoc6Data,
                                                              out byte[] eFuseSection,
                                                              out uint data32)
         {
@@ -900,7 +898,7 @@ namespace AlgoDorrinorTraveo
             // Fuse bytes 64 to 127 are stored from index 0.
             for (uint i = 64; i < 64 + (uint)EFuseCustomerDataSize; i++)
             {
-                retValue = ReadFuseByte(SwdDorrinorTraveoParameters, BriteroPsoc6Data, i, out lData, out data32);
+                retValue = ReadFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, i, out lData, out data32);
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_CUSTOMER_DATA_SECTION | retValue;
@@ -913,8 +911,8 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode CheckEFuseByteIsEmpty(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                       AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode CheckEFuseByteIsEmpty(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                       AlgoIfnTraveoData BriteroPsoc6Data,
                                                        uint byteAddr,
                                                        out bool isEmpty,
                                                        out uint data32)
@@ -925,7 +923,7 @@ namespace AlgoDorrinorTraveo
             isEmpty = false;
             data32 = 0;
 
-            retValue = ReadFuseByte(SwdDorrinorTraveoParameters, BriteroPsoc6Data, byteAddr, out lData, out data32);
+            retValue = ReadFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, byteAddr, out lData, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 return retValue;
@@ -940,8 +938,8 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ReadSecureHash(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                        AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode ReadSecureHash(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                        AlgoIfnTraveoData BriteroPsoc6Data,
                                                         out byte[] SecureHash,
                                                         out uint data32)
         {
@@ -953,7 +951,7 @@ namespace AlgoDorrinorTraveo
 
             for (byte i = 0; i < EFuseSecureHashSize; i++)
             {
-                retValue = ReadFuseByte(SwdDorrinorTraveoParameters, BriteroPsoc6Data, (uint)EFuseSecureHashOffset + i, out lData, out data32);
+                retValue = ReadFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, (uint)EFuseSecureHashOffset + i, out lData, out data32);
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_SECUREHASH | retValue;
@@ -966,8 +964,8 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ReadHashZeros(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                     AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode ReadHashZeros(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                     AlgoIfnTraveoData BriteroPsoc6Data,
                                                      out byte[] HashZeros,
                                                      out uint data32)
         {
@@ -977,7 +975,7 @@ namespace AlgoDorrinorTraveo
             HashZeros = new byte[EFuseHashZerosSize];
             data32 = 0;
 
-            retValue = ReadFuseByte(SwdDorrinorTraveoParameters, BriteroPsoc6Data, EFuseHashZerosOffset, out lData, out data32);
+            retValue = ReadFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, EFuseHashZerosOffset, out lData, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_HASHZEROS | retValue;
@@ -990,8 +988,8 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ReadDeadAccessRestrict(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                        AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode ReadDeadAccessRestrict(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                        AlgoIfnTraveoData BriteroPsoc6Data,
                                                         out byte[] DeadAccessRestrict,
                                                         out uint data32)
         {
@@ -1002,7 +1000,7 @@ namespace AlgoDorrinorTraveo
             data32 = 0;
             for (byte i = 0; i < EFuseDeadAccessRestrictSize; i++)
             {
-                retValue = ReadFuseByte(SwdDorrinorTraveoParameters, BriteroPsoc6Data, (uint)EFuseDeadAccessRestrictOffset + i, out lData, out data32);
+                retValue = ReadFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, (uint)EFuseDeadAccessRestrictOffset + i, out lData, out data32);
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_DEADACCESSRESTRICT | retValue;
@@ -1015,8 +1013,8 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ReadSecureAccessRestrict(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                        AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode ReadSecureAccessRestrict(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                        AlgoIfnTraveoData BriteroPsoc6Data,
                                                         out byte[] SecureAccessRestrict,
                                                         out uint data32)
         {
@@ -1027,7 +1025,7 @@ namespace AlgoDorrinorTraveo
             data32 = 0;
             for (byte i = 0; i < EFuseSecureAccessRestrictSize; i++)
             {
-                retValue = ReadFuseByte(SwdDorrinorTraveoParameters, BriteroPsoc6Data, (uint)EFuseSecureAccessRestrictOffset + i, out lData, out data32);
+                retValue = ReadFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, (uint)EFuseSecureAccessRestrictOffset + i, out lData, out data32);
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_SECUREACCESSRESTRICT | retValue;
@@ -1040,8 +1038,8 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ReadLifeCycleStage(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                        AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode ReadLifeCycleStage(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                        AlgoIfnTraveoData BriteroPsoc6Data,
                                                         out byte[] LifeCycleStage,
                                                         out uint data32)
         {
@@ -1051,7 +1049,7 @@ namespace AlgoDorrinorTraveo
             LifeCycleStage = new byte[EFuseLifeCycleStageSize];
             data32 = 0;
 
-            retValue = ReadFuseByte(SwdDorrinorTraveoParameters, BriteroPsoc6Data, EFuseLifeCycleStageOffset, out lData, out data32);
+            retValue = ReadFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, EFuseLifeCycleStageOffset, out lData, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_LIFECYCLESTAGE | retValue;
@@ -1064,7 +1062,7 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode CheckeFuseIsEmpty(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, AlgoDorrinorTraveoData BriteroPsoc6Data, out uint data32)
+        public BriteroPsoc6ErrorCode CheckeFuseIsEmpty(SwdIfnTraveoParameters SwdIfnTraveoParameters, AlgoIfnTraveoData BriteroPsoc6Data, out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             bool isEmpty = false;
@@ -1074,7 +1072,7 @@ namespace AlgoDorrinorTraveo
             // and customer data are not checked. The first nonzero byte stops the check.
             for (byte i = 0; i < EFuseSecureHashSize; i++)
             {
-                retValue = CheckEFuseByteIsEmpty(SwdDorrinorTraveoParameters, BriteroPsoc6Data, (uint)EFuseSecureHashOffset + i, out isEmpty, out data32);
+                retValue = CheckEFuseByteIsEmpty(SwdIfnTraveoParameters, BriteroPsoc6Data, (uint)EFuseSecureHashOffset + i, out isEmpty, out data32);
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_EFUSE_SECURE_HASH_WHILE_CHECKING_IF_EMPTY | retValue;
@@ -1087,7 +1085,7 @@ namespace AlgoDorrinorTraveo
                 }
 
             }
-            retValue = CheckEFuseByteIsEmpty(SwdDorrinorTraveoParameters, BriteroPsoc6Data, EFuseHashZerosOffset, out isEmpty, out data32);
+            retValue = CheckEFuseByteIsEmpty(SwdIfnTraveoParameters, BriteroPsoc6Data, EFuseHashZerosOffset, out isEmpty, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_EFUSE_HASH_ZEROS_WHILE_CHECKING_IF_EMPTY | retValue;
@@ -1101,7 +1099,7 @@ namespace AlgoDorrinorTraveo
             {
                 for (byte i = 0; i < EFuseSecureAccessRestrictSize; i++)
                 {
-                    retValue = CheckEFuseByteIsEmpty(SwdDorrinorTraveoParameters, BriteroPsoc6Data, (uint)EFuseSecureAccessRestrictOffset + i, out isEmpty, out data32);
+                    retValue = CheckEFuseByteIsEmpty(SwdIfnTraveoParameters, BriteroPsoc6Data, (uint)EFuseSecureAccessRestrictOffset + i, out isEmpty, out data32);
                     if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                     {
                         retValue = BriteroPsoc6ErrorCode.ERROR_EFUSE_SECURE_ACCESS_RESTRICT_WHILE_CHECKING_IF_EMPTY | retValue;
@@ -1115,7 +1113,7 @@ namespace AlgoDorrinorTraveo
                 }
                 for (byte i = 0; i < EFuseDeadAccessRestrictSize; i++)
                 {
-                    retValue = CheckEFuseByteIsEmpty(SwdDorrinorTraveoParameters, BriteroPsoc6Data, (uint)EFuseDeadAccessRestrictOffset + i, out isEmpty, out data32);
+                    retValue = CheckEFuseByteIsEmpty(SwdIfnTraveoParameters, BriteroPsoc6Data, (uint)EFuseDeadAccessRestrictOffset + i, out isEmpty, out data32);
                     if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                     {
                         retValue = BriteroPsoc6ErrorCode.ERROR_EFUSE_DEAD_ACCESS_RESTRICT_WHILE_CHECKING_IF_EMPTY | retValue;
@@ -1175,14 +1173,14 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode GenerateHashOfFlashRegion(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, AlgoDorrinorTraveoData BriteroPsoc6Data, out uint data32)
+        public BriteroPsoc6ErrorCode GenerateHashOfFlashRegion(SwdIfnTraveoParameters SwdIfnTraveoParameters, AlgoIfnTraveoData BriteroPsoc6Data, out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             uint lStatus = 0, sysCallType, lData = 0, lReadData = 0, lReadStatus = 0;
             data32 = 0;
 
             // The command word is written into scratch and also passed directly to the call.
-            lStatus = WriteIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x1E000000);
+            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x1E000000);
             if (lStatus != 0)
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_WRITEIO | GetLevel1ErrorCode(lStatus);
@@ -1190,14 +1188,14 @@ namespace AlgoDorrinorTraveo
             else
             {
                 sysCallType = 0x1E000000;
-                retValue = CallSromApi(SwdDorrinorTraveoParameters, sysCallType, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
+                retValue = CallSromApi(SwdIfnTraveoParameters, sysCallType, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
                 data32 = lData;
 
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_CALLSROMAPI | retValue;
                 }
-                else if (!IsSystemCallStatusSuccess(SwdDorrinorTraveoParameters, lData))
+                else if (!IsSystemCallStatusSuccess(SwdIfnTraveoParameters, lData))
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_CALLSROMAPI_SYSCALL_FAILURE;
                 }
@@ -1208,7 +1206,7 @@ namespace AlgoDorrinorTraveo
                     // scratch+20.
                     for (byte i = 0; i < 4; i++)
                     {
-                        lReadStatus = ReadIO(SwdDorrinorTraveoParameters,
+                        lReadStatus = ReadIO(SwdIfnTraveoParameters,
                                              (uint)(BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + (4 * (i + 1))),
                                              out lReadData,
                                              false);
@@ -1223,7 +1221,7 @@ namespace AlgoDorrinorTraveo
                         BriteroPsoc6Data.secureHash[(i * 4) + 3] = (byte)((lReadData >> 24) & 0xFF);
                     }
 
-                    lReadStatus = ReadIO(SwdDorrinorTraveoParameters,
+                    lReadStatus = ReadIO(SwdIfnTraveoParameters,
                                          (uint)BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 20,
                                          out lReadData,
                                          false);
@@ -1241,8 +1239,8 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode ProgramEFuseSecurityData(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                          AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode ProgramEFuseSecurityData(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                          AlgoIfnTraveoData BriteroPsoc6Data,
                                                           out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
@@ -1255,7 +1253,7 @@ namespace AlgoDorrinorTraveo
             // The order is secure hash, hash zeros, dead and secure access restrictions, customer
             // data, then life cycle last. The first failure stops the sequence, and fuses already
             // blown stay blown.
-            retValue = ProgramEFuseSector(SwdDorrinorTraveoParameters, BriteroPsoc6Data, EFuseSecureHashOffset,
+            retValue = ProgramEFuseSector(SwdIfnTraveoParameters, BriteroPsoc6Data, EFuseSecureHashOffset,
                                           BriteroPsoc6Data.secureHash, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
@@ -1263,7 +1261,7 @@ namespace AlgoDorrinorTraveo
             }
             else
             {
-                retValue = ProgramEFuseByte(SwdDorrinorTraveoParameters, BriteroPsoc6Data, EFuseHashZerosOffset,
+                retValue = ProgramEFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, EFuseHashZerosOffset,
                                             BriteroPsoc6Data.hashZeros, out data32);
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
@@ -1275,7 +1273,7 @@ namespace AlgoDorrinorTraveo
                     // must cover at least offset 128, the end of customer data.
                     Array.Copy(BriteroPsoc6Data.eFuseSectionFromHexFileInBytes, EFuseDeadAccessRestrictOffset, deadAccessRestrict,
                                0, deadAccessRestrict.Length);
-                    retValue = ProgramEFuseSector(SwdDorrinorTraveoParameters, BriteroPsoc6Data,
+                    retValue = ProgramEFuseSector(SwdIfnTraveoParameters, BriteroPsoc6Data,
                                                 EFuseDeadAccessRestrictOffset, deadAccessRestrict, out data32);
                     if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                     {
@@ -1287,7 +1285,7 @@ namespace AlgoDorrinorTraveo
                     {
                         Array.Copy(BriteroPsoc6Data.eFuseSectionFromHexFileInBytes, EFuseSecureAccessRestrictOffset, secureAccessRestrict,
                              0, secureAccessRestrict.Length);
-                        retValue = ProgramEFuseSector(SwdDorrinorTraveoParameters, BriteroPsoc6Data,
+                        retValue = ProgramEFuseSector(SwdIfnTraveoParameters, BriteroPsoc6Data,
                                                     EFuseSecureAccessRestrictOffset, secureAccessRestrict, out data32);
                         if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                         {
@@ -1297,7 +1295,7 @@ namespace AlgoDorrinorTraveo
                         {
                             Array.Copy(BriteroPsoc6Data.eFuseSectionFromHexFileInBytes, EFuseCustomerDataOffset, customerData,
                              0, customerData.Length);
-                            retValue = ProgramEFuseSector(SwdDorrinorTraveoParameters, BriteroPsoc6Data,
+                            retValue = ProgramEFuseSector(SwdIfnTraveoParameters, BriteroPsoc6Data,
                                                         EFuseCustomerDataOffset, customerData, out data32);
                             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                             {
@@ -1306,7 +1304,7 @@ namespace AlgoDorrinorTraveo
                             else
                             {
                                 lifeCycle = (byte)(BriteroPsoc6Data.eFuseSectionFromHexFileInBytes[EFuseLifeCycleStageOffset]);
-                                retValue = ProgramEFuseByte(SwdDorrinorTraveoParameters, BriteroPsoc6Data, EFuseLifeCycleStageOffset, lifeCycle, out data32);
+                                retValue = ProgramEFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, EFuseLifeCycleStageOffset, lifeCycle, out data32);
 
                                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                                 {
@@ -1322,8 +1320,8 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
         
-        public BriteroPsoc6ErrorCode ProgramEFuseSector(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                    AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode ProgramEFuseSector(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                    AlgoIfnTraveoData BriteroPsoc6Data,
                                                     byte eFuseOffset,
                                                     byte[] eFuseData,
                                                     out uint data32)
@@ -1334,7 +1332,7 @@ namespace AlgoDorrinorTraveo
             {
                 // The byte offset is kept in a byte. Sections ending past offset 255 would wrap,
                 // but all sections here end by offset 127.
-                retValue = ProgramEFuseByte(SwdDorrinorTraveoParameters, BriteroPsoc6Data, (byte)(eFuseOffset + i), eFuseData[i], out data32);
+                retValue = ProgramEFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, (byte)(eFuseOffset + i), eFuseData[i], out data32);
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     return retValue;
@@ -1344,8 +1342,8 @@ namespace AlgoDorrinorTraveo
 
             return retValue;
         }
-        public BriteroPsoc6ErrorCode ProgramEFuseByte(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                  AlgoDorrinorTraveoData BriteroPsoc6Data,
+        public BriteroPsoc6ErrorCode ProgramEFuseByte(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                  AlgoIfnTraveoData BriteroPsoc6Data,
                                                   byte eFuseOffset, byte eFusedata, out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
@@ -1356,7 +1354,7 @@ namespace AlgoDorrinorTraveo
                 // never clears bits that are already set on the chip.
                 if ((((eFusedata >> j) & 0x01) == 0x01))
                 {
-                    retValue = BlowFuseBit(SwdDorrinorTraveoParameters, BriteroPsoc6Data, eFuseOffset, j, out data32);
+                    retValue = BlowFuseBit(SwdIfnTraveoParameters, BriteroPsoc6Data, eFuseOffset, j, out data32);
                     if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                     {
                         return retValue;
@@ -1367,9 +1365,9 @@ namespace AlgoDorrinorTraveo
 
             return retValue;
         }
-        public BriteroPsoc6ErrorCode ReadVerifyEfuses(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters,
-                                                 AlgoDorrinorTraveoData SwdBriteroPsoc6Data,
-                                                 AlgoDorrinorTraveoHelper SwdBriteroPsoc6Helper,
+        public BriteroPsoc6ErrorCode ReadVerifyEfuses(SwdIfnTraveoParameters SwdIfnTraveoParameters,
+                                                 AlgoIfnTraveoData SwdBriteroPsoc6Data,
+                                                 AlgoIfnTraveoHelper SwdBriteroPsoc6Helper,
                                                  out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
@@ -1381,7 +1379,7 @@ namespace AlgoDorrinorTraveo
             byte[] hashZeros = new byte[EFuseHashZerosSize];
             data32 = 0;
 
-            retValue = ReadSecureHash(SwdDorrinorTraveoParameters, SwdBriteroPsoc6Data, out eFuseSecureHash, out data32);
+            retValue = ReadSecureHash(SwdIfnTraveoParameters, SwdBriteroPsoc6Data, out eFuseSecureHash, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 return retValue;
@@ -1397,7 +1395,7 @@ namespace AlgoDorrinorTraveo
             Array.Copy(SwdBriteroPsoc6Data.secureHash, 0, SwdBriteroPsoc6Data.chipEfuseSecureHash, 0, SwdBriteroPsoc6Data.secureHash.Length);
 
 
-            retValue = ReadHashZeros(SwdDorrinorTraveoParameters, SwdBriteroPsoc6Data, out hashZeros, out data32);
+            retValue = ReadHashZeros(SwdIfnTraveoParameters, SwdBriteroPsoc6Data, out hashZeros, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 return retValue;
@@ -1410,7 +1408,7 @@ namespace AlgoDorrinorTraveo
             }
             SwdBriteroPsoc6Data.chipEfuseHashZeros[0] = SwdBriteroPsoc6Data.hashZeros;
 
-            retValue = ReadDeadAccessRestrict(SwdDorrinorTraveoParameters, SwdBriteroPsoc6Data, out deadRestrict, out data32);
+            retValue = ReadDeadAccessRestrict(SwdIfnTraveoParameters, SwdBriteroPsoc6Data, out deadRestrict, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 return retValue;
@@ -1429,7 +1427,7 @@ namespace AlgoDorrinorTraveo
             }
             Array.Copy(deadRestrict, 0, SwdBriteroPsoc6Data.chipEfuseDAR, 0, deadRestrict.Length);
 
-            retValue = ReadSecureAccessRestrict(SwdDorrinorTraveoParameters, SwdBriteroPsoc6Data, out secureRestrict, out data32);
+            retValue = ReadSecureAccessRestrict(SwdIfnTraveoParameters, SwdBriteroPsoc6Data, out secureRestrict, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 return retValue;
@@ -1445,7 +1443,7 @@ namespace AlgoDorrinorTraveo
             }
             Array.Copy(secureRestrict, 0, SwdBriteroPsoc6Data.chipEfuseSAR, 0, secureRestrict.Length);
 
-            retValue = ReadFuseCustomerDataSection(SwdDorrinorTraveoParameters, SwdBriteroPsoc6Data, out customerEfuseData, out data32);
+            retValue = ReadFuseCustomerDataSection(SwdIfnTraveoParameters, SwdBriteroPsoc6Data, out customerEfuseData, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 return retValue;
@@ -1462,7 +1460,7 @@ namespace AlgoDorrinorTraveo
                 return retValue;
             }
 
-            retValue = ReadLifeCycleStage(SwdDorrinorTraveoParameters, SwdBriteroPsoc6Data, out lifeCycleStage, out data32);
+            retValue = ReadLifeCycleStage(SwdIfnTraveoParameters, SwdBriteroPsoc6Data, out lifeCycleStage, out data32);
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 return retValue;
@@ -1481,14 +1479,14 @@ namespace AlgoDorrinorTraveo
             return retValue;
         }
 
-        public BriteroPsoc6ErrorCode SendRegionHash(SwdDorrinorTraveoParameters SwdDorrinorTraveoParameters, AlgoDorrinorTraveoData BriteroPsoc6Data, uint Address, uint Code, uint Size, out byte[] Hash, out uint data32)
+        public BriteroPsoc6ErrorCode SendRegionHash(SwdIfnTraveoParameters SwdIfnTraveoParameters, AlgoIfnTraveoData BriteroPsoc6Data, uint Address, uint Code, uint Size, out byte[] Hash, out uint data32)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             uint lStatus = 0;
             Hash = new byte[Size];
             data32 = 0;
 
-            lStatus = WriteIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, Code);
+            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, Code);
             if (lStatus != 0)
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_SEND_REGION_HASH_SRAM_SCRATCH_00 | GetLevel1ErrorCode(lStatus);
@@ -1499,7 +1497,7 @@ namespace AlgoDorrinorTraveo
             // Scratch+4 holds a pointer to that block, not the values themselves.
             uint Size2 = BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 8;
 
-            lStatus = WriteIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, (uint)Size2);
+            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, (uint)Size2);
 
             if (lStatus != 0)
             {
@@ -1507,7 +1505,7 @@ namespace AlgoDorrinorTraveo
                 return retValue;
             }
 
-            lStatus = WriteIO(SwdDorrinorTraveoParameters, Size2, Size);
+            lStatus = WriteIO(SwdIfnTraveoParameters, Size2, Size);
 
             if (lStatus != 0)
             {
@@ -1515,7 +1513,7 @@ namespace AlgoDorrinorTraveo
                 return retValue;
             }
 
-            lStatus = WriteIO(SwdDorrinorTraveoParameters, Size2 + 4, (uint)Address);
+            lStatus = WriteIO(SwdIfnTraveoParameters, Size2 + 4, (uint)Address);
 
             if (lStatus != 0)
             {
@@ -1523,14 +1521,14 @@ namespace AlgoDorrinorTraveo
                 return retValue;
             }
             uint data;
-            retValue = CallSromApi(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress,
+            retValue = CallSromApi(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress,
                                    BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, true, out data);
             data32 = data;
             if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_SEND_REGION_HASH_SROM_API | retValue;
             }
-            else if (!IsSystemCallStatusSuccess(SwdDorrinorTraveoParameters, data))
+            else if (!IsSystemCallStatusSuccess(SwdIfnTraveoParameters, data))
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_SYSCALL_FAILURE;
             }
@@ -1538,7 +1536,7 @@ namespace AlgoDorrinorTraveo
             {
                 uint lReadData = 0;
 
-                lStatus = ReadIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, out lReadData, false);
+                lStatus = ReadIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, out lReadData, false);
                 if (lStatus != 0)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_RESPONSE_STATUS | GetLevel1ErrorCode(lStatus);
@@ -1556,7 +1554,7 @@ namespace AlgoDorrinorTraveo
                 }
                 uint lReadData2 = 0;
 
-                lStatus = ReadIO(SwdDorrinorTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, out lReadData2, false);
+                lStatus = ReadIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, out lReadData2, false);
                 if (lStatus != 0)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_SCRATCH2_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(lStatus);
@@ -1566,7 +1564,7 @@ namespace AlgoDorrinorTraveo
                 uint hashSize = 0;
                 // lReadData2 is a pointer the device wrote back into scratch+4. The hash size is
                 // at that pointer and the hash address is 4 bytes after it.
-                lStatus = ReadIO(SwdDorrinorTraveoParameters, lReadData2, out hashSize, false);
+                lStatus = ReadIO(SwdIfnTraveoParameters, lReadData2, out hashSize, false);
                 if (lStatus != 0)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_NUMBER_OF_BYTES_FROM_RESPONSE | GetLevel1ErrorCode(lStatus);
@@ -1574,7 +1572,7 @@ namespace AlgoDorrinorTraveo
                 }
 
                 uint hashAddress = 0;
-                lStatus = ReadIO(SwdDorrinorTraveoParameters, lReadData2 + 4, out hashAddress, false);
+                lStatus = ReadIO(SwdIfnTraveoParameters, lReadData2 + 4, out hashAddress, false);
                 if (lStatus != 0)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(lStatus);
@@ -1597,7 +1595,7 @@ namespace AlgoDorrinorTraveo
                 for (uint i = 0; i < readBufferFound1.Length; i = i + 4)
                 {
                     uint lReadData3;
-                    lStatus = ReadIO(SwdDorrinorTraveoParameters, (uint)(hashAddress + i), out lReadData3, false);
+                    lStatus = ReadIO(SwdIfnTraveoParameters, (uint)(hashAddress + i), out lReadData3, false);
                     if (lStatus != 0)
                     {
                         retValue = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_RESPONSE | GetLevel1ErrorCode(lStatus);
@@ -1638,9 +1636,9 @@ namespace AlgoDorrinorTraveo
         /// @throws FormatException if it encounters exception when parsing
         ///
 
-        public BriteroPsoc6ErrorCode GetPartialContentsOfEntranceExam(SwdDorrinorTraveoParameters swdDorrinorTraveoParameters,
-                                                                  AlgoDorrinorTraveoData BriteroPsoc6Data,
-                                                                  AlgoDorrinorTraveoHelper BriteroPsoc6Helper,
+        public BriteroPsoc6ErrorCode GetPartialContentsOfEntranceExam(SwdIfnTraveoParameters swdIfnTraveoParameters,
+                                                                  AlgoIfnTraveoData BriteroPsoc6Data,
+                                                                  AlgoIfnTraveoHelper BriteroPsoc6Helper,
                                                                   string payloadString)
         {
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
@@ -1728,9 +1726,9 @@ namespace AlgoDorrinorTraveo
 
             return retValue;
         }
-        public BriteroPsoc6ErrorCode ProcessEntranceExam(SwdDorrinorTraveoParameters swdDorrinorTraveoParameters,
-                                                    AlgoDorrinorTraveoData BriteroPsoc6Data,
-                                                    AlgoDorrinorTraveoHelper BriteroPsoc6Helper,
+        public BriteroPsoc6ErrorCode ProcessEntranceExam(SwdIfnTraveoParameters swdIfnTraveoParameters,
+                                                    AlgoIfnTraveoData BriteroPsoc6Data,
+                                                    AlgoIfnTraveoHelper BriteroPsoc6Helper,
                                                     string payloadString,
                                                     out uint data32)
         {
@@ -1814,7 +1812,7 @@ namespace AlgoDorrinorTraveo
                         return retValue;
                     }
 
-                    status = ReadIO(swdDorrinorTraveoParameters, uiAddress, out value, false);
+                    status = ReadIO(swdIfnTraveoParameters, uiAddress, out value, false);
                     if (status != 0)
                     {
                         Console.WriteLine(" ReadIO - error: Status={0} -  uiData32: 0x{1:X8} ", status, value);
@@ -1910,7 +1908,7 @@ namespace AlgoDorrinorTraveo
                     // left sized to the region size with all zeros. The file value is ORed into
                     // bits 16-23, so only values up to 0xFF stay in that byte. For example, value
                     // 0x02 gives code 0x3102FF00.
-                    retValue = SendRegionHash(swdDorrinorTraveoParameters, BriteroPsoc6Data, uiAddress, code, size, out hash, out data32);
+                    retValue = SendRegionHash(swdIfnTraveoParameters, BriteroPsoc6Data, uiAddress, code, size, out hash, out data32);
                     if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                     {
                         return retValue;
