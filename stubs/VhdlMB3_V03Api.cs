@@ -230,7 +230,7 @@ namespace AlgoPhy
         }
 
         /// <summary>The key of an AP/DP register in an SWD request: APnDP and A[3:2], without RnW.</summary>
-        private static uint SwdRegister(uint request) => (request >> 1) & 0xB;
+        private static uint SwdRegister(uint request) => (request >> 1) & 0xD;
 
         private static bool IsFlash(uint address) => address >> 24 is 0x10 or 0x14 or 0x17;
 
