@@ -178,6 +178,15 @@ namespace TraveoFlash.Tests
             Assert.All(read, b => Assert.Equal(0xFF, b));
         }
 
+        [Fact]
+        public void ProtectionStageIsTheDevicesValue()
+        {
+            var c = new Connected();
+            c.Commands.WriteIO(c.P, 0x402C082B, (uint)BriteroPsoc6ProtectionState.NORMAL);
+            Assert.Equal(BriteroPsoc6ErrorCode.ERROR_OK, c.Commands.ReadProtectionStage(c.P, out uint state));
+            Assert.Equal((uint)BriteroPsoc6ProtectionState.NORMAL, state);
+        }
+
         /// <summary>Answers a parity status to the first commands of one kind; the rest of the device is the stand-in.</summary>
         private class ParityDevice : VhdlMB3_V03Api
         {

@@ -247,8 +247,6 @@ namespace AlgoIfnTraveo
             else
                 retValue = BriteroPsoc6ErrorCode.ERROR_OK;
 
-            Console.WriteLine(" ----->>>>>>  CPU Protection DEBUG !!!! Set state to 3 <<<<<---------------- ");
-            data32 = 0x3;
             return retValue;
         }
 
