@@ -153,12 +153,7 @@ namespace DataIO.Viper.DriverInterface.Driver
     public interface IOperation
     {
         string Name { get; }
-        bool Enabled { get; set; }
-        bool Optional { get; }
-        bool ModifiesDevice { get; }
         bool Validate(Collection<DriverValidationError> errors);
-        bool Test(Collection<DriverValidationError> errors);
-        string Get(string msg);
         string Put(string cmd);
     }
 
@@ -169,7 +164,6 @@ namespace DataIO.Viper.DriverInterface.Driver
 
     public interface IMemoryRegion
     {
-        string Name { get; }
     }
 
     public interface IMultiSlice
@@ -202,8 +196,7 @@ namespace DataIO.Viper.DriverInterface.Driver
 
     public interface IRepeatDataV3 : IConsumeDataV3
     {
-        long RepeatLength { get; set; }
-        byte[] RepeatData { get; set; }
+        byte[] RepeatData { get; }
     }
 
     public enum ExecutionFlowType { Program, ChecksumCalc, ProgVerifyErase, Secure, ERS, EU }
