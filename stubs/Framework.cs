@@ -32,10 +32,7 @@ namespace AlgoBase
     {
         public AlgoVersioning(string driverCoreVersion)
         {
-            DriverCoreVersion = driverCoreVersion;
         }
-
-        public string DriverCoreVersion { get; }
     }
 
     public abstract class BaseAlgo
@@ -238,8 +235,7 @@ namespace DataIO.Viper.DriverInterface.Driver
     [AttributeUsage(AttributeTargets.Property)]
     public class MemoryRegionAttribute : Attribute
     {
-        public MemoryRegionAttribute(string group) { Group = group; }
-        public string Group { get; }
+        public MemoryRegionAttribute(string group) { }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
@@ -247,16 +243,7 @@ namespace DataIO.Viper.DriverInterface.Driver
     {
         public ConfigurableAttribute(string displayName, ConfigurationAccess access, string description, ConfigurationPresentation presentation)
         {
-            DisplayName = displayName;
-            Access = access;
-            Description = description;
-            Presentation = presentation;
         }
-
-        public string DisplayName { get; }
-        public ConfigurationAccess Access { get; }
-        public string Description { get; }
-        public ConfigurationPresentation Presentation { get; }
     }
 
     [AttributeUsage(AttributeTargets.Method)]
