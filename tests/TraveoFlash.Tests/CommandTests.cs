@@ -178,6 +178,42 @@ namespace TraveoFlash.Tests
             Assert.All(read, b => Assert.Equal(0xFF, b));
         }
 
+        /// <summary>A register that keeps one value whatever is written, or an SROM call in SRAM that fails; the rest is the stand-in.</summary>
+        private class FaultyDevice : VhdlMB3_V03Api
+        {
+            public uint StuckRegister = uint.MaxValue, StuckValue, FailingSromCall;
+
+            public override void MBWriteMemory(uint value, uint address)
+            {
+                if (address == AlgoSwdDesignTraveo.MbRegister.MB_COMMAND_WORD && value == AlgoSwdDesignTraveo.MbCommands.SWD_WRITE_IO_BRITERO_PSOC6 &&
+                    MBReadMemory(AlgoSwdDesignTraveo.MbRegister.MB_PARAM_A) == StuckRegister)
+                    base.MBWriteMemory(StuckValue, AlgoSwdDesignTraveo.MbRegister.MB_PARAM_B);
+                uint scratch = MBReadMemory(AlgoSwdDesignTraveo.MbRegister.MB_SRAM_SCRATCH_ADDR);
+                if (address == AlgoSwdDesignTraveo.MbRegister.MB_COMMAND_WORD && value == AlgoSwdDesignTraveo.MbCommands.SWD_CALL_SROM_API &&
+                    BitConverter.ToUInt32(ReadBytes(scratch, 4)) == FailingSromCall)
+                    WriteBytes(scratch, BitConverter.GetBytes(0xFF000000u));
+                base.MBWriteMemory(value, address);
+            }
+        }
+
+        [Fact]
+        public void EraseFailsWhenWriteEnableDoesNotHoldOrASectorEraseFails()
+        {
+            var device = new FaultyDevice();
+            var c = new Connected(device);
+            device.StuckRegister = c.P.AddressFlashCMainFlashSafety;
+            Assert.NotEqual(BriteroPsoc6ErrorCode.ERROR_OK, c.Commands.EnableWrite(c.P));
+            device.StuckValue = 1;
+            Assert.NotEqual(BriteroPsoc6ErrorCode.ERROR_OK, c.Commands.DisableWrite(c.P));
+
+            device.StuckRegister = uint.MaxValue;
+            device.FailingSromCall = 0x14000100;
+            var e = Assert.Throws<ViperException>(() => c.Driver.EraseOperation.Run());
+            Assert.Equal(ErrorCodes.NVM_ERASE_ALL_FAILED, e.Code);
+            Assert.Contains("Application level-2 error: ERROR_SECTOR_ERASE_FLASH_SYSCALL_FAILURE", e.Message);
+            Assert.Equal(BriteroPsoc6ErrorCode.ERROR_SECTOR_ERASE_FLASH_SYSCALL_FAILURE, c.Commands.EraseWorkFlashBySector(c.P, c.Data, out _));
+        }
+
         [Fact]
         public void ProtectionStageIsTheDevicesValue()
         {

@@ -394,7 +394,7 @@ namespace AlgoIfnTraveo
             uint data32;
             Status = ReadIO(parameters, parameters.AddressFlashCMainFlashSafety, out data32);
 
-            if (Status != 0 && data32 != FlashWriteEnable)
+            if (Status != 0 || data32 != FlashWriteEnable)
             {
                 retValue = BriteroPsoc6ErrorCode.L3_ERROR_ERASE_SECTOR_FLASH_SROM_API | GetLevel1ErrorCode(Status);
                 return retValue;
@@ -409,7 +409,7 @@ namespace AlgoIfnTraveo
 
             Status = ReadIO(parameters, parameters.AddressFlashCWorkFlashSafety, out data32);
 
-            if (Status != 0 && data32 != FlashWriteEnable)
+            if (Status != 0 || data32 != FlashWriteEnable)
             {
                 retValue = BriteroPsoc6ErrorCode.L3_ERROR_ERASE_SECTOR_FLASH_SROM_API | GetLevel1ErrorCode(Status);
                 return retValue;
@@ -433,7 +433,7 @@ namespace AlgoIfnTraveo
             uint data32;
             Status = ReadIO(parameters, parameters.AddressFlashCMainFlashSafety, out data32);
 
-            if (Status != 0 && data32 != FlashWriteDisable)
+            if (Status != 0 || data32 != FlashWriteDisable)
             {
                 retValue = BriteroPsoc6ErrorCode.L3_ERROR_ERASE_SECTOR_FLASH_SROM_API | GetLevel1ErrorCode(Status);
                 return retValue;
@@ -448,7 +448,7 @@ namespace AlgoIfnTraveo
 
             Status = ReadIO(parameters, parameters.AddressFlashCWorkFlashSafety, out data32);
 
-            if (Status != 0 && data32 != FlashWriteDisable)
+            if (Status != 0 || data32 != FlashWriteDisable)
             {
                 retValue = BriteroPsoc6ErrorCode.L3_ERROR_ERASE_SECTOR_FLASH_SROM_API | GetLevel1ErrorCode(Status);
                 return retValue;
@@ -474,17 +474,16 @@ namespace AlgoIfnTraveo
             for (UInt32 i = 0; i < parameters.MainFlashLargeSectorCount; i++, Address += parameters.MainFlashLargeSectorSize)
             {
                 // DoSectorErase returns the raw link status and reports the SROM result through
-                // retValue. A syscall failure with a clean link status does not stop this loop.
-                // Only a nonzero link status ends it early.
+                // retValue, so a syscall failure with a clean link status ends the loop too.
                 uint Status = DoSectorErase(parameters, data, Address, out retValue, out data32);
-                if (Status != 0)
+                if (Status != 0 || retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                     return retValue;
             }
 
             for (UInt32 i = 0; i < parameters.MainFlashSmallSectorCount; i++, Address += parameters.MainFlashSmallSectorSize)
             {
                 uint Status = DoSectorErase(parameters, data, Address, out retValue, out data32);
-                if (Status != 0)
+                if (Status != 0 || retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                     return retValue;
             }
 
@@ -505,7 +504,7 @@ namespace AlgoIfnTraveo
             for (UInt32 i = 0; i < parameters.WorkFlashLargeSectorCount; i++, Address += parameters.WorkFlashLargeSectorSize)
             {
                 Status = DoSectorErase(parameters, data, Address, out retValue, out data32);
-                if (Status != 0)
+                if (Status != 0 || retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                     return retValue;
             }
 
@@ -513,7 +512,7 @@ namespace AlgoIfnTraveo
             for (UInt32 i = 0; i < parameters.WorkFlashSmallSectorCount; i++, Address += parameters.WorkFlashSmallSectorSize)
             {
                 Status = DoSectorErase(parameters, data, Address, out retValue, out data32);
-                if (Status != 0)
+                if (Status != 0 || retValue != BriteroPsoc6ErrorCode.ERROR_OK)
                     return retValue;
             }
 
