@@ -105,12 +105,14 @@ namespace TraveoFlash.Tests
         [Fact]
         public void PutAnswersOnlyAlgoRead()
         {
-            foreach (var driver in new AlgoIfnTraveo.AlgoIfnTraveo[] { NewDriver<AlgoIfnTraveo.AlgoIfnTraveo>(), NewDriver<AlgoIfnTraveoRenritec>(), NewDriver<AlgoIfnTraveoTalvenor>() })
+            foreach (var (driver, flow) in new (AlgoIfnTraveo.AlgoIfnTraveo, ExecutionFlowType)[] { (NewDriver<AlgoIfnTraveo.AlgoIfnTraveo>(), ExecutionFlowType.Program),
+                         (NewDriver<AlgoIfnTraveoRenritec>(), ExecutionFlowType.ProgVerifyErase), (NewDriver<AlgoIfnTraveoTalvenor>(), ExecutionFlowType.ERS) })
             {
                 Assert.Equal("unknown command", driver.Put("ALGO_READ"));
                 Assert.Equal(0, driver.SwdIfnTraveoParameters.JobProcess);
                 Assert.Equal("ok", driver.Put("algo_read"));
                 Assert.Equal(0xFF, driver.SwdIfnTraveoParameters.JobProcess);
+                Assert.Matches("^[A-Za-z]+\\(Read Silicon ID\\)$", Queue(driver, flow, 0));
                 var errors = new Collection<DriverValidationError>();
                 driver.Validate(ref errors);
                 Assert.Equal(0, driver.SwdIfnTraveoParameters.JobProcess);

@@ -468,9 +468,9 @@ namespace AlgoIfnTraveo
         {
             Queue<DriverOperation> opQueue = new Queue<DriverOperation>();
 
-            // These values come from the enums, not from SwdIfnTraveoParameters.JobProcess, so a
-            // Put("algo_read") does not affect the queue built here.
-            int jobProcessValue = Convert.ToInt32(JobProcessEnum);
+            // These values come from the enums, except that the 0xFF which Put("algo_read") sets in
+            // SwdIfnTraveoParameters.JobProcess until the next Validate takes the place of JobProcessEnum.
+            int jobProcessValue = SwdIfnTraveoParameters.JobProcess == 0xFF ? 0xFF : Convert.ToInt32(JobProcessEnum);
             int jobBceProcessValue = Convert.ToInt32(JobBceProcessEnum);
             if (type == ExecutionFlowType.Program)
             {

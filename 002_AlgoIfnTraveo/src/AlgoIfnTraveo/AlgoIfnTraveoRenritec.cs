@@ -369,7 +369,8 @@ public class AlgoIfnTraveoRenritec : AlgoIfnTraveo, IDriverOperationQueue
     public Queue<DriverOperation>  ConstructOperationQueue(ExecutionFlowType type, int[] enabledRegions)
     {
         Queue<DriverOperation> operations = new Queue<DriverOperation>();
-            int jobProcess = Convert.ToInt32(this.JobProcessEnum);
+            // 0xFF, set by Put("algo_read") until the next Validate, takes the place of JobProcessEnum.
+            int jobProcess = this.SwdIfnTraveoParameters.JobProcess == 0xFF ? 0xFF : Convert.ToInt32(this.JobProcessEnum);
             int jobBceProcess = Convert.ToInt32(this.JobBceProcessEnum);
 
             if (type == ExecutionFlowType.ProgVerifyErase)

@@ -272,7 +272,8 @@ SFlash:
         {
             Queue<DriverOperation> queue = new Queue<DriverOperation>();
 
-            int jobProcess = Convert.ToInt32(JobProcessEnum);
+            // 0xFF, set by Put("algo_read") until the next Validate, takes the place of JobProcessEnum.
+            int jobProcess = SwdIfnTraveoParameters.JobProcess == 0xFF ? 0xFF : Convert.ToInt32(JobProcessEnum);
             int jobBceProcess = Convert.ToInt32(JobBceProcessEnum);
 
             // The erase flow starts with the silicon ID check and only then decides by mode; the
