@@ -100,10 +100,7 @@ namespace AlgoIfnTraveo
                 uiUpperMidHalfWord = ((uint)res) & 0x03F00000;
                 uiLowerMidHalfWord = ((uint)res) & 0x000FF800;
                 uiLowerHalfWord = ((uint)res) & 0x000007FF;
-
-                // errCode here is still the value left by CheckSiliconID, because ReadUniqueId
-                // does not set it.
-                throw new ViperException(ErrorCodes.InitConSwdFail, $" DUT{_params.DutId} -  Read Silicon ID. SysCall error: 0x{errCode:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)uiUpperHalfWord}, Application level-2 error: {(BriteroPsoc6ErrorCode)uiUpperMidHalfWord}, Application level-3 error: {(BriteroPsoc6ErrorCode)uiLowerMidHalfWord}, Application level-4 error: {(BriteroPsoc6ErrorCode)uiLowerHalfWord}");
+                throw new ViperException(ErrorCodes.InitConSwdFail, $" DUT{_params.DutId} -  Read Unique ID. Application level-1 error: {(BriteroPsoc6ErrorCode)uiUpperHalfWord}, Application level-2 error: {(BriteroPsoc6ErrorCode)uiUpperMidHalfWord}, Application level-3 error: {(BriteroPsoc6ErrorCode)uiLowerMidHalfWord}, Application level-4 error: {(BriteroPsoc6ErrorCode)uiLowerHalfWord}");
             }
 
             startup_magic_pattern = _ifnTraveoCommands.ReadIO(_params, 0x40240000, out errCode, false);

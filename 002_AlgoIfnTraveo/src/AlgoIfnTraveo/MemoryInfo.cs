@@ -352,7 +352,7 @@ namespace AlgoIfnTraveo
             status = _params.AlgoSwdDesignTraveo.SWD_Write32(SwdCommand.SWD_AP_CSW_WR,
                 _params.ApCswInitValue | SwdRegisterBits.SWD_AP_CSW_32BIT);
             if (status != 0)
-                throw new ViperException(ErrorCodes.NVM_PROGRAM_FAILED, $"Verify EndRange: SWD_AP_CSW_WR SWD NACK error - Status:0x{status}");
+                throw new ViperException(ErrorCodes.NVM_PROGRAM_FAILED, $"Verify EndRange: SWD_AP_CSW_WR SWD NACK error - Status:0x{status:X8}");
         }
 
         [ViperMethod(Label = "End Range")]
