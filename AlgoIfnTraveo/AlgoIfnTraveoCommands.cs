@@ -120,8 +120,7 @@ namespace AlgoIfnTraveo
 
         public uint WriteIO(SwdIfnTraveoParameters SwdIfnTraveoParameters, uint addr32, uint data32, bool debug = false)
         {
-            uint retValue = SwdIfnTraveoParameters.AlgoSwdDesignTraveo.SWD_WriteIO_BriteroPSoc6(addr32, data32, debug);
-            return retValue;
+            return SwdIfnTraveoParameters.AlgoSwdDesignTraveo.SWD_WriteIO_BriteroPSoc6(addr32, data32, debug);
         }
 
 
@@ -229,18 +228,18 @@ namespace AlgoIfnTraveo
             BriteroPsoc6ErrorCode retValue = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             const bool bDebug = false;
 
-            uint ret_32 = ReadIO(SwdIfnTraveoParameters, 0x40210500, out data32, bDebug);
+            uint status = ReadIO(SwdIfnTraveoParameters, 0x40210500, out data32, bDebug);
             Console.WriteLine(" CPU Protection State @ 0x40210500 = {0}", data32);
 
-            ret_32 = ReadIO(SwdIfnTraveoParameters, 0x402020C4, out data32, bDebug);
+            status = ReadIO(SwdIfnTraveoParameters, 0x402020C4, out data32, bDebug);
             Console.WriteLine(" CPU Protection State @ 0x402020C4 = {0}", data32);
 
-            ret_32 = ReadIO(SwdIfnTraveoParameters, 0x402C082B, out data32, bDebug);
+            status = ReadIO(SwdIfnTraveoParameters, AlgoIfnTraveoConstants.CPUSS_PROTECTION, out data32, bDebug);
             Console.WriteLine(" CPU Protection State @ 0x402C082B = {0}", data32);
 
-            ret_32 = ReadIO(SwdIfnTraveoParameters, 0x402C082B, out data32, bDebug);
+            status = ReadIO(SwdIfnTraveoParameters, AlgoIfnTraveoConstants.CPUSS_PROTECTION, out data32, bDebug);
 
-            if (ret_32 != 0)
+            if (status != 0)
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_READING_CPUSS_PROTECTION;
             }
@@ -265,7 +264,7 @@ namespace AlgoIfnTraveo
             uint lData2 = 0;
 
             data32 = 0;
-            uint sysCallType0 = 0x00000001;
+            uint sysCallType0 = AlgoIfnTraveoConstants.MXS40_SROMAPI_SILID_CODE;
             retValue = CallSromApi(SwdIfnTraveoParameters, sysCallType0, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
             data32 = lData;
 
@@ -315,23 +314,23 @@ namespace AlgoIfnTraveo
                     // bits 16-23. The major revision goes in bits 12-15 and the minor revision in
                     // bits 8-11. For example, lData 0x00215678 and lData2 0x0000ABCD give
                     // 0xABCD2100. This value is the key into IdToDeviceDescription.
-                    BriteroPsoc6Data.chipSiliconID = ((lData2 & (uint)0xFF00) << 16) | 
-                                            ((lData2 & (uint)0xFF) << 16) | 
-                                            ((lData & (uint)0xF00000) >> 8) | 
-                                            ((lData & (uint)0xF0000) >> 8);
+                    BriteroPsoc6Data.chipSiliconID = ((lData2 & 0xFF00) << 16) | 
+                                            ((lData2 & 0xFF) << 16) | 
+                                            ((lData & 0xF00000) >> 8) | 
+                                            ((lData & 0xF0000) >> 8);
 
                     // An ID that is not in the table is not an error. Only the comparison against
                     // HexID below decides the result.
-                    bool bFoundAId = AlgoIfnTraveoConstants.IdToDeviceDescription.TryGetValue(BriteroPsoc6Data.chipSiliconID, out string theDeviceDescription);
+                    bool found = AlgoIfnTraveoConstants.IdToDeviceDescription.TryGetValue(BriteroPsoc6Data.chipSiliconID, out string deviceDescription);
 
-                    if (!bFoundAId)
+                    if (!found)
                     {
                         Logger.Info(" chipSiliconID: 0x{0:X8} - No entry in 'IdToDeviceDescription' found", BriteroPsoc6Data.chipSiliconID);
                         BriteroPsoc6Data.BriteroPsoc6DeviceDescription = "Device Information not available!";
                     }
                     else
                     {
-                        BriteroPsoc6Data.BriteroPsoc6DeviceDescription = theDeviceDescription;
+                        BriteroPsoc6Data.BriteroPsoc6DeviceDescription = deviceDescription;
                     }
 
                     // HexID must hold at least 4 bytes in the order family 1, family 2, silicon
@@ -361,7 +360,7 @@ namespace AlgoIfnTraveo
         {
             // The buffer is one full 512-byte block because ReadFlash always reads SromBlockSize
             // bytes. Only chipUniqueID.Length bytes are kept.
-            byte[] lData = new byte[512];
+            byte[] lData = new byte[SromBlockSize];
 
             BriteroPsoc6ErrorCode retValue = ReadFlash(swdIfnTraveoParameters, swdIfnTraveoParameters.AddressChipUniqueId, 0, lData);
 
@@ -528,7 +527,7 @@ namespace AlgoIfnTraveo
 
             // The command word goes to the start of scratch and the sector address to scratch+4,
             // in that order, before the call. CallSromApi then points the device at this area.
-            uint lStatus = WriteIO(parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x14000100);
+            uint lStatus = WriteIO(parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, AlgoIfnTraveoConstants.MXS40_SROMAPI_ERASESECTOR_CODE);
 
             if (0 != lStatus)
             {
@@ -536,7 +535,7 @@ namespace AlgoIfnTraveo
             }
             else
             {
-                lStatus = WriteIO(parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, (uint)address);
+                lStatus = WriteIO(parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, address);
 
                 if (0 != lStatus)
                 {
@@ -583,7 +582,7 @@ namespace AlgoIfnTraveo
             data32 = 0;
             for (uint i = 0; i < noOfSectorToBeErased; i++)
             {
-                lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x14000100);
+                lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, AlgoIfnTraveoConstants.MXS40_SROMAPI_ERASESECTOR_CODE);
                 if (lStatus != 0)
                 {
                     retValue = BriteroPsoc6ErrorCode.L3_ERROR_ERASE_SECTOR_FLASH_SROM_API | GetLevel1ErrorCode(lStatus);
@@ -591,7 +590,7 @@ namespace AlgoIfnTraveo
                 }
                 // Sector addresses always start at 0x10000000 here, whatever the device's main
                 // flash start address is.
-                uint sectorAddress = 0x10000000 + (i * sectorSize);
+                uint sectorAddress = AlgoIfnTraveoConstants.MEM_BASE_FLASH + (i * sectorSize);
                 lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, sectorAddress);
                 if (lStatus != 0)
                 {
@@ -676,7 +675,7 @@ namespace AlgoIfnTraveo
                     ((uint)Data[(SromBlockSize * sliceNumber) + i + 1] << 8) +
                     ((uint)Data[(SromBlockSize * sliceNumber) + i]);
 
-                lStatus = WriteIO(SwdIfnTraveoParameters, (uint)(DataAddress + i), uiData);
+                lStatus = WriteIO(SwdIfnTraveoParameters, DataAddress + i, uiData);
 
                 if (0 != lStatus)
                 {
@@ -812,10 +811,10 @@ namespace AlgoIfnTraveo
 
             DataToBeRead = 0;
             data32 = 0;
-            sysCallType = 0x03000001;
+            sysCallType = AlgoIfnTraveoConstants.MXS40_SROMAPI_READ_FUSE_CODE;
             // The byte address is added at bit 8. For example, address 43 gives 0x03002B01. An
             // address of 0x10000 or more would carry into the top byte.
-            sysCallType += (uint)byteAddr << 8;
+            sysCallType += byteAddr << 8;
 
             retValue = CallSromApi(SwdIfnTraveoParameters, sysCallType, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
             data32 = lData;
@@ -859,7 +858,7 @@ namespace AlgoIfnTraveo
                 eFuseOffset = eFuseOffset - 32;
                 sysCallAdditionalParam++;
             }
-            sysCallType = 0x01000001;
+            sysCallType = AlgoIfnTraveoConstants.MXS40_SROMAPI_BLOW_FUSE_CODE;
             // Worked example: offset 43, bit 2 gives 0x01000001 + 0x0B0000 + 0x1000 + 0x0200 =
             // 0x010B1201. Bit positions above 7 are masked to their low 3 bits.
             sysCallType += (((UInt32)(eFuseOffset << 16) & 0xFF0000) + (((UInt32)sysCallAdditionalParam << 12) & 0xF000) + (((UInt32)bitPosition << 8) & 0x0700));
@@ -893,7 +892,7 @@ namespace AlgoIfnTraveo
             data32 = 0;
 
             // Fuse bytes 64 to 127 are stored from index 0.
-            for (uint i = 64; i < 64 + (uint)EFuseCustomerDataSize; i++)
+            for (uint i = EFuseCustomerDataOffset; i < EFuseCustomerDataOffset + (uint)EFuseCustomerDataSize; i++)
             {
                 retValue = ReadFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, i, out lData, out data32);
                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
@@ -901,7 +900,7 @@ namespace AlgoIfnTraveo
                     retValue = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_CUSTOMER_DATA_SECTION | retValue;
                     return retValue;
                 }
-                eFuseSection[i - 64] = lData;
+                eFuseSection[i - EFuseCustomerDataOffset] = lData;
             }
             retValue = BriteroPsoc6ErrorCode.ERROR_OK;
 
@@ -1177,14 +1176,14 @@ namespace AlgoIfnTraveo
             data32 = 0;
 
             // The command word is written into scratch and also passed directly to the call.
-            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x1E000000);
+            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, AlgoIfnTraveoConstants.MXS40_SROMAPI_GENERATE_HASH_CODE);
             if (lStatus != 0)
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_WRITEIO | GetLevel1ErrorCode(lStatus);
             }
             else
             {
-                sysCallType = 0x1E000000;
+                sysCallType = AlgoIfnTraveoConstants.MXS40_SROMAPI_GENERATE_HASH_CODE;
                 retValue = CallSromApi(SwdIfnTraveoParameters, sysCallType, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out lData);
                 data32 = lData;
 
@@ -1219,7 +1218,7 @@ namespace AlgoIfnTraveo
                     }
 
                     lReadStatus = ReadIO(SwdIfnTraveoParameters,
-                                         (uint)BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 20,
+                                         BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 20,
                                          out lReadData,
                                          false);
                     if (lReadStatus != 0)
@@ -1300,7 +1299,7 @@ namespace AlgoIfnTraveo
                             }
                             else
                             {
-                                lifeCycle = (byte)(BriteroPsoc6Data.eFuseSectionFromHexFileInBytes[EFuseLifeCycleStageOffset]);
+                                lifeCycle = BriteroPsoc6Data.eFuseSectionFromHexFileInBytes[EFuseLifeCycleStageOffset];
                                 retValue = ProgramEFuseByte(SwdIfnTraveoParameters, BriteroPsoc6Data, EFuseLifeCycleStageOffset, lifeCycle, out data32);
 
                                 if (retValue != BriteroPsoc6ErrorCode.ERROR_OK)
@@ -1415,8 +1414,8 @@ namespace AlgoIfnTraveo
             // the fuse offset, for the section length.
             if (!(SwdBriteroPsoc6Helper.CompareArrays(deadRestrict, SwdBriteroPsoc6Data.eFuseSectionFromHexFileInBytes,
                                                                                  0L,
-                                                                                 (long)EFuseDeadAccessRestrictOffset,
-                                                                                 (long)EFuseDeadAccessRestrictSize
+                                                                                 EFuseDeadAccessRestrictOffset,
+                                                                                 EFuseDeadAccessRestrictSize
                                                  )))
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_VERIFY_EFUSE_DAR;
@@ -1432,8 +1431,8 @@ namespace AlgoIfnTraveo
 
             if (!(SwdBriteroPsoc6Helper.CompareArrays(secureRestrict, SwdBriteroPsoc6Data.eFuseSectionFromHexFileInBytes,
                                                                                  0L,
-                                                                                 (long)EFuseSecureAccessRestrictOffset,
-                                                                                 (long)EFuseSecureAccessRestrictSize)))
+                                                                                 EFuseSecureAccessRestrictOffset,
+                                                                                 EFuseSecureAccessRestrictSize)))
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_VERIFY_EFUSE_SAR;
                 return retValue;
@@ -1450,8 +1449,8 @@ namespace AlgoIfnTraveo
             // matches.
             if (!(SwdBriteroPsoc6Helper.CompareArrays(customerEfuseData, SwdBriteroPsoc6Data.eFuseSectionFromHexFileInBytes,
                                                                                  0L,
-                                                                                 (long)EFuseCustomerDataOffset,
-                                                                                 (long)EFuseCustomerDataSize)))
+                                                                                 EFuseCustomerDataOffset,
+                                                                                 EFuseCustomerDataSize)))
             {
                 retValue = BriteroPsoc6ErrorCode.ERROR_VERIFY_EFUSE_CUSTOMER_DATA;
                 return retValue;
@@ -1492,9 +1491,9 @@ namespace AlgoIfnTraveo
 
             // The size/address pair is placed in a second block 8 bytes into the scratch area.
             // Scratch+4 holds a pointer to that block, not the values themselves.
-            uint Size2 = BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 8;
+            uint scratch2Address = BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 8;
 
-            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, (uint)Size2);
+            lStatus = WriteIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, scratch2Address);
 
             if (lStatus != 0)
             {
@@ -1502,7 +1501,7 @@ namespace AlgoIfnTraveo
                 return retValue;
             }
 
-            lStatus = WriteIO(SwdIfnTraveoParameters, Size2, Size);
+            lStatus = WriteIO(SwdIfnTraveoParameters, scratch2Address, Size);
 
             if (lStatus != 0)
             {
@@ -1510,7 +1509,7 @@ namespace AlgoIfnTraveo
                 return retValue;
             }
 
-            lStatus = WriteIO(SwdIfnTraveoParameters, Size2 + 4, (uint)Address);
+            lStatus = WriteIO(SwdIfnTraveoParameters, scratch2Address + 4, Address);
 
             if (lStatus != 0)
             {
@@ -1549,9 +1548,9 @@ namespace AlgoIfnTraveo
                     retValue = BriteroPsoc6ErrorCode.ERROR_OK;
                     return retValue;
                 }
-                uint lReadData2 = 0;
+                uint responseScratch2Address = 0;
 
-                lStatus = ReadIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, out lReadData2, false);
+                lStatus = ReadIO(SwdIfnTraveoParameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, out responseScratch2Address, false);
                 if (lStatus != 0)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_SCRATCH2_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(lStatus);
@@ -1559,9 +1558,9 @@ namespace AlgoIfnTraveo
                 }
 
                 uint hashSize = 0;
-                // lReadData2 is a pointer the device wrote back into scratch+4. The hash size is
-                // at that pointer and the hash address is 4 bytes after it.
-                lStatus = ReadIO(SwdIfnTraveoParameters, lReadData2, out hashSize, false);
+                // responseScratch2Address is a pointer the device wrote back into scratch+4. The hash
+                // size is at that pointer and the hash address is 4 bytes after it.
+                lStatus = ReadIO(SwdIfnTraveoParameters, responseScratch2Address, out hashSize, false);
                 if (lStatus != 0)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_NUMBER_OF_BYTES_FROM_RESPONSE | GetLevel1ErrorCode(lStatus);
@@ -1569,30 +1568,30 @@ namespace AlgoIfnTraveo
                 }
 
                 uint hashAddress = 0;
-                lStatus = ReadIO(SwdIfnTraveoParameters, lReadData2 + 4, out hashAddress, false);
+                lStatus = ReadIO(SwdIfnTraveoParameters, responseScratch2Address + 4, out hashAddress, false);
                 if (lStatus != 0)
                 {
                     retValue = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(lStatus);
                     return retValue;
                 }
 
-                byte[] readBufferFound1;
-                byte lstatus;
+                byte[] hashBuffer;
+                byte remainder;
                 // The hash is fetched in 32-bit words, so the buffer is rounded up to the next
                 // multiple of 4. For example, hashSize 30 gives a 32-byte buffer, and only the
                 // first 30 bytes are copied into Hash.
-                if ((lstatus = (byte)(hashSize % 4)) != 0)
+                if ((remainder = (byte)(hashSize % 4)) != 0)
                 {
-                    readBufferFound1 = new byte[hashSize + 4 - lstatus];
+                    hashBuffer = new byte[hashSize + 4 - remainder];
                 }
                 else
                 {
-                    readBufferFound1 = new byte[hashSize];
+                    hashBuffer = new byte[hashSize];
                 }
-                for (uint i = 0; i < readBufferFound1.Length; i = i + 4)
+                for (uint i = 0; i < hashBuffer.Length; i = i + 4)
                 {
-                    uint lReadData3;
-                    lStatus = ReadIO(SwdIfnTraveoParameters, (uint)(hashAddress + i), out lReadData3, false);
+                    uint hashWord;
+                    lStatus = ReadIO(SwdIfnTraveoParameters, hashAddress + i, out hashWord, false);
                     if (lStatus != 0)
                     {
                         retValue = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_RESPONSE | GetLevel1ErrorCode(lStatus);
@@ -1600,14 +1599,14 @@ namespace AlgoIfnTraveo
                     }
                     // Each word is stored little-endian: its lowest byte goes to the lowest buffer
                     // index. This matches how ProgramFlash packs data on the way out.
-                    readBufferFound1[i + 3] = (byte)((lReadData3 >> 24) & 0xFF);
-                    readBufferFound1[i + 2] = (byte)((lReadData3 >> 16) & 0xFF);
-                    readBufferFound1[i + 1] = (byte)((lReadData3 >> 8) & 0xFF);
-                    readBufferFound1[i + 0] = (byte)((lReadData3) & 0xFF);
+                    hashBuffer[i + 3] = (byte)((hashWord >> 24) & 0xFF);
+                    hashBuffer[i + 2] = (byte)((hashWord >> 16) & 0xFF);
+                    hashBuffer[i + 1] = (byte)((hashWord >> 8) & 0xFF);
+                    hashBuffer[i + 0] = (byte)((hashWord) & 0xFF);
                 }
 
                 Hash = new byte[hashSize];
-                Array.Copy(readBufferFound1, Hash, hashSize);
+                Array.Copy(hashBuffer, Hash, hashSize);
                 retValue = BriteroPsoc6ErrorCode.ERROR_OK;
 
             }
@@ -1716,7 +1715,7 @@ namespace AlgoIfnTraveo
                 Console.WriteLine(" ipc_address == null  ");
                 // Without ipc_address in the file, the structure address falls back to the IPC
                 // base plus 64.
-                BriteroPsoc6Data.BriteroPsoc6IpcStructureAddress = BriteroPsoc6Data.AddressMemBaseIpc + 64;
+                BriteroPsoc6Data.BriteroPsoc6IpcStructureAddress = BriteroPsoc6Data.AddressMemBaseIpc + AlgoIfnTraveoConstants.IPC_STRUCT2;
             }
 
             retValue = BriteroPsoc6ErrorCode.ERROR_OK;

@@ -75,16 +75,14 @@ namespace AlgoIfnTraveo
                 // The error code is split into bit fields. 0x7C000000 is level 1, 0x03F00000 level
                 // 2, 0x000FF800 level 3 and 0x7FF level 4, and each field is named separately in
                 // the message.
-                uint appStatus = (uint)status & 2080374784U;
-
                 // sysCallCode is whatever the last erase call set, or 0 if write enable failed
                 // before any erase ran.
                 throw new ViperExceptions.ViperException(ErrorCodes.NVM_ERASE_ALL_FAILED,
                     $" DUT:{_params.DutId} - Erase Flash. SysCall error: 0x{sysCallCode:X8}, " +
-                    "Application level-1 error: " + (BriteroPsoc6ErrorCode)(appStatus) +
-                    ", Application level-2 error: " + (BriteroPsoc6ErrorCode)((uint)status & 66060288U) +
-                    ", Application level-3 error: " + (BriteroPsoc6ErrorCode)((uint)status & 1046528U) +
-                    ", Application level-4 error: " + (BriteroPsoc6ErrorCode)((uint)status & 2047U));
+                    "Application level-1 error: " + (BriteroPsoc6ErrorCode)((uint)status & (uint)BriteroPsoc6ErrorCodesThreshold.L1) +
+                    ", Application level-2 error: " + (BriteroPsoc6ErrorCode)((uint)status & (uint)BriteroPsoc6ErrorCodesThreshold.L2) +
+                    ", Application level-3 error: " + (BriteroPsoc6ErrorCode)((uint)status & (uint)BriteroPsoc6ErrorCodesThreshold.L3) +
+                    ", Application level-4 error: " + (BriteroPsoc6ErrorCode)((uint)status & (uint)BriteroPsoc6ErrorCodesThreshold.L4));
             }
 
         }

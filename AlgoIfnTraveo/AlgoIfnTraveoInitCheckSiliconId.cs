@@ -75,32 +75,22 @@ namespace AlgoIfnTraveo
             BriteroPsoc6ErrorCode res = _ifnTraveoCommands.CheckSiliconID(_params, actSiliconId, _ifnTraveoData, out errCode);
             if (res != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                uint uiUpperHalfWord;
-                uint uiUpperMidHalfWord;
-                uint uiLowerMidHalfWord;
-                uint uiLowerHalfWord;
-
-                uiUpperHalfWord = ((uint)res) & 0x7C000000;
-                uiUpperMidHalfWord = ((uint)res) & 0x03F00000;
-                uiLowerMidHalfWord = ((uint)res) & 0x000FF800;
-                uiLowerHalfWord = ((uint)res) & 0x000007FF;
-                throw new ViperException(ErrorCodes.InitConSwdFail, $" DUT{_params.DutId} -  Read Silicon ID. SysCall error: 0x{errCode:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)uiUpperHalfWord}, Application level-2 error: {(BriteroPsoc6ErrorCode)uiUpperMidHalfWord}, Application level-3 error: {(BriteroPsoc6ErrorCode)uiLowerMidHalfWord}, Application level-4 error: {(BriteroPsoc6ErrorCode)uiLowerHalfWord}");
+                uint level1Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L1;
+                uint level2Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L2;
+                uint level3Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L3;
+                uint level4Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L4;
+                throw new ViperException(ErrorCodes.InitConSwdFail, $" DUT{_params.DutId} -  Read Silicon ID. SysCall error: 0x{errCode:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)level1Error}, Application level-2 error: {(BriteroPsoc6ErrorCode)level2Error}, Application level-3 error: {(BriteroPsoc6ErrorCode)level3Error}, Application level-4 error: {(BriteroPsoc6ErrorCode)level4Error}");
             }
 
             //This is BriteRoSoc6-specific - read the Unique ID
             res= _ifnTraveoCommands.ReadUniqueId(_params, _ifnTraveoData);
             if (res != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                uint uiUpperHalfWord;
-                uint uiUpperMidHalfWord;
-                uint uiLowerMidHalfWord;
-                uint uiLowerHalfWord;
-
-                uiUpperHalfWord = ((uint)res) & 0x7C000000;
-                uiUpperMidHalfWord = ((uint)res) & 0x03F00000;
-                uiLowerMidHalfWord = ((uint)res) & 0x000FF800;
-                uiLowerHalfWord = ((uint)res) & 0x000007FF;
-                throw new ViperException(ErrorCodes.InitConSwdFail, $" DUT{_params.DutId} -  Read Unique ID. Application level-1 error: {(BriteroPsoc6ErrorCode)uiUpperHalfWord}, Application level-2 error: {(BriteroPsoc6ErrorCode)uiUpperMidHalfWord}, Application level-3 error: {(BriteroPsoc6ErrorCode)uiLowerMidHalfWord}, Application level-4 error: {(BriteroPsoc6ErrorCode)uiLowerHalfWord}");
+                uint level1Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L1;
+                uint level2Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L2;
+                uint level3Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L3;
+                uint level4Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L4;
+                throw new ViperException(ErrorCodes.InitConSwdFail, $" DUT{_params.DutId} -  Read Unique ID. Application level-1 error: {(BriteroPsoc6ErrorCode)level1Error}, Application level-2 error: {(BriteroPsoc6ErrorCode)level2Error}, Application level-3 error: {(BriteroPsoc6ErrorCode)level3Error}, Application level-4 error: {(BriteroPsoc6ErrorCode)level4Error}");
             }
 
             startup_magic_pattern = _ifnTraveoCommands.ReadIO(_params, 0x40240000, out errCode, false);

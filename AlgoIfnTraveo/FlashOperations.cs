@@ -74,22 +74,17 @@ namespace AlgoIfnTraveo
 
             if (res != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                uint uiUpperHalfWord;
-                uint uiUpperMidHalfWord;
-                uint uiLowerMidHalfWord;
-                uint uiLowerHalfWord;
-
                 // The result code is split by these masks into four layers: bits 26 to 30, 20 to
                 // 25, 11 to 19 and 0 to 10. Bit 31 and bits 26 to 30 fall outside any layer but
                 // the first, so a code with bit 31 set loses that bit in every layer.
-                uiUpperHalfWord = ((uint)res) & 0x7C000000;
-                uiUpperMidHalfWord = ((uint)res) & 0x03F00000;
-                uiLowerMidHalfWord = ((uint)res) & 0x000FF800;
-                uiLowerHalfWord = ((uint)res) & 0x000007FF;
+                uint level1Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L1;
+                uint level2Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L2;
+                uint level3Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L3;
+                uint level4Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L4;
 
                 // Every layer is cast back to BriteroPsoc6ErrorCode only to print it. A masked value
                 // with no matching name prints as a plain number.
-                throw new ViperException(ErrorCodes.AlgoFlashErrorXEnd, $" DUT{_params.DutId} - Read Main Flash, Application level-1 error: {(BriteroPsoc6ErrorCode)uiUpperHalfWord}, Application level-2 error: {(BriteroPsoc6ErrorCode)uiUpperMidHalfWord}, Application level-3 error: {(BriteroPsoc6ErrorCode)uiLowerMidHalfWord}, Application level-4 error: {(BriteroPsoc6ErrorCode)uiLowerHalfWord}");
+                throw new ViperException(ErrorCodes.AlgoFlashErrorXEnd, $" DUT{_params.DutId} - Read Main Flash, Application level-1 error: {(BriteroPsoc6ErrorCode)level1Error}, Application level-2 error: {(BriteroPsoc6ErrorCode)level2Error}, Application level-3 error: {(BriteroPsoc6ErrorCode)level3Error}, Application level-4 error: {(BriteroPsoc6ErrorCode)level4Error}");
             }
         }
 
@@ -256,7 +251,7 @@ namespace AlgoIfnTraveo
             offset += _posOffset;
             offset -= _negOffset;
             MbApiResponse response = _params.AlgoSwdDesignTraveo.SWD_WriteBlockBriteroPsoc6DmaWflash(offset,
-                (uint)slice.Length, 0x06000100u, _ifnTraveoData.BriteroPsoc6EntranceExamSramScratchAddress,
+                (uint)slice.Length, AlgoIfnTraveoConstants.MXS40_SROMAPI_PROGRAMROW_CODE, _ifnTraveoData.BriteroPsoc6EntranceExamSramScratchAddress,
                 _ifnTraveoData.AddressMemBaseIpc, _ifnTraveoData.AddressIpcIntrStruct, _ifnTraveoData.OffsetIpcStructLockStatus, _ifnTraveoData.IpcId);
             if (response.Fail)
             {
@@ -376,7 +371,7 @@ namespace AlgoIfnTraveo
         {
             /* Write data to CPYPsoc6SramScratchAddress */
             MbApiResponse response = _params.AlgoSwdDesignTraveo.SWD_WriteBlockBriteroPsoc6DmaSflash((uint)(slice.SliceOffset * SliceSize),
-                (uint)slice.Length, 0x05000100u, _ifnTraveoData.BriteroPsoc6EntranceExamSramScratchAddress,
+                (uint)slice.Length, AlgoIfnTraveoConstants.MXS40_SROMAPI_WRITEROW_CODE, _ifnTraveoData.BriteroPsoc6EntranceExamSramScratchAddress,
                 _ifnTraveoData.AddressMemBaseIpc, _ifnTraveoData.AddressIpcIntrStruct, _ifnTraveoData.OffsetIpcStructLockStatus, _ifnTraveoData.IpcId);
             if (response.Fail)
             {
@@ -517,21 +512,16 @@ namespace AlgoIfnTraveo
             res = _ifnTraveoCommands.VerifyFlashDma(_params, offset, (uint)slice.Length);
             if(res != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                uint uiUpperHalfWord;
-                uint uiUpperMidHalfWord;
-                uint uiLowerMidHalfWord;
-                uint uiLowerHalfWord;
-
-                uiUpperHalfWord = ((uint)res) & 0x7C000000;
-                uiUpperMidHalfWord = ((uint)res) & 0x03F00000;
-                uiLowerMidHalfWord = ((uint)res) & 0x000FF800;
-                uiLowerHalfWord = ((uint)res) & 0x000007FF;
+                uint level1Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L1;
+                uint level2Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L2;
+                uint level3Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L3;
+                uint level4Error = (uint)res & (uint)BriteroPsoc6ErrorCodesThreshold.L4;
 
                 // sErrorId is still zero at this point, so any failed verify throws, and the
                 // message always reports row 0.
                 if (sErrorId == 0)
                 {
-                    throw new ViperException(ErrorCodes.FlashBlankCheckFail, $" DUT{_params.DutId} - Verify Main Flash at Row #: {row}. SysCall error: 0x{sErrorId:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)uiUpperHalfWord}, Application level-2 error: {(BriteroPsoc6ErrorCode)uiUpperMidHalfWord}, Application level-3 error: {(BriteroPsoc6ErrorCode)uiLowerMidHalfWord}, Application level-4 error: {(BriteroPsoc6ErrorCode)uiLowerHalfWord}");
+                    throw new ViperException(ErrorCodes.FlashBlankCheckFail, $" DUT{_params.DutId} - Verify Main Flash at Row #: {row}. SysCall error: 0x{sErrorId:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)level1Error}, Application level-2 error: {(BriteroPsoc6ErrorCode)level2Error}, Application level-3 error: {(BriteroPsoc6ErrorCode)level3Error}, Application level-4 error: {(BriteroPsoc6ErrorCode)level4Error}");
                 }
             }
         }

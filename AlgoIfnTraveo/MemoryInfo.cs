@@ -309,14 +309,12 @@ namespace AlgoIfnTraveo
                 status = _ifnTraveoCommands.VerifyFlashDmaDword(_params, addr, (uint)slice.Length);
             if (status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                uint appStatus = (uint)status & 2080374784U;
-
                 throw new ViperException(ErrorCodes.NVM_READ_PAGE_FAILED, $" DUT{_params.DutId} - Verify Main Flash at Row #: {rowId}. " +
                     $"SysCall error: 0x{sysCallCode:X8}, " +
-                    "Application level-1 error: " + (BriteroPsoc6ErrorCode)(appStatus) + ", " + 
-                    "Application level-2 error: " + (BriteroPsoc6ErrorCode)((uint)status & 66060288U) + ", " +
-                    "Application level-3 error: " + (BriteroPsoc6ErrorCode)((uint)status & 1046528U) + ", " +
-                    "Application level-4 error: " + (BriteroPsoc6ErrorCode)((uint)status & 2047U));
+                    "Application level-1 error: " + (BriteroPsoc6ErrorCode)((uint)status & (uint)BriteroPsoc6ErrorCodesThreshold.L1) + ", " + 
+                    "Application level-2 error: " + (BriteroPsoc6ErrorCode)((uint)status & (uint)BriteroPsoc6ErrorCodesThreshold.L2) + ", " +
+                    "Application level-3 error: " + (BriteroPsoc6ErrorCode)((uint)status & (uint)BriteroPsoc6ErrorCodesThreshold.L3) + ", " +
+                    "Application level-4 error: " + (BriteroPsoc6ErrorCode)((uint)status & (uint)BriteroPsoc6ErrorCodesThreshold.L4));
             }
         }
         [ViperMethod(Label = "End Slice")]
