@@ -14,17 +14,17 @@ namespace AlgoIfnTraveo
 
         private readonly IAlgoFpgaApi _api;
         private SwdIfnTraveoParameters _params;
-        private AlgoIfnTraveoCommands _IfnTraveoCommands;
-        private AlgoIfnTraveoData _IfnTraveoData;
+        private AlgoIfnTraveoCommands _ifnTraveoCommands;
+        private AlgoIfnTraveoData _ifnTraveoData;
         private bool _enabled = true;
 
 
-        public AlgoIfnTraveoEraseFlash(IAlgoFpgaApi api, SwdIfnTraveoParameters parameter, AlgoIfnTraveoData IfnTraveoData, AlgoIfnTraveoCommands IfnTraveoCommands)
+        public AlgoIfnTraveoEraseFlash(IAlgoFpgaApi api, SwdIfnTraveoParameters parameter, AlgoIfnTraveoData ifnTraveoData, AlgoIfnTraveoCommands ifnTraveoCommands)
         {
             _api = api;
             _params = parameter;
-            _IfnTraveoData = IfnTraveoData;
-            _IfnTraveoCommands = IfnTraveoCommands;
+            _ifnTraveoData = ifnTraveoData;
+            _ifnTraveoCommands = ifnTraveoCommands;
         }
 
         #region IRun Members
@@ -40,28 +40,28 @@ namespace AlgoIfnTraveo
 
 
             // enable flash programming
-            status = _IfnTraveoCommands.EnableWrite(_params);
+            status = _ifnTraveoCommands.EnableWrite(_params);
             if (status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 goto TheEnd;
             }
 
             // Erase Main Flash Area
-            status = _IfnTraveoCommands.EraseMainFlashBySector(_params, _IfnTraveoData, out sysCallCode);
+            status = _ifnTraveoCommands.EraseMainFlashBySector(_params, _ifnTraveoData, out sysCallCode);
             if (status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 goto TheEnd;
             }
 
             // Erase Work Flash Area
-            status = _IfnTraveoCommands.EraseWorkFlashBySector(_params, _IfnTraveoData, out sysCallCode);
+            status = _ifnTraveoCommands.EraseWorkFlashBySector(_params, _ifnTraveoData, out sysCallCode);
             if (status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 goto TheEnd;
             }
 
             // disable flash programming
-            status = _IfnTraveoCommands.DisableWrite(_params);
+            status = _ifnTraveoCommands.DisableWrite(_params);
             if (status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 goto TheEnd;

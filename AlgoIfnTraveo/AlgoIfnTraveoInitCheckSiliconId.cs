@@ -32,13 +32,13 @@ namespace AlgoIfnTraveo
 
 
         public AlgoIfnTraveoInitCheckSiliconId( VhdlMB3_V03Api api, SwdIfnTraveoParameters parameter, AlgoIfnTraveoData ifnTraveoData,
-                                                AlgoIfnTraveoCommands ifnTraveoCommands, bool TalvenorAlgoFlag = false)
+                                                AlgoIfnTraveoCommands ifnTraveoCommands, bool talvenorAlgoFlag = false)
         {
             _api = api;
             _params = parameter;
             _ifnTraveoCommands = ifnTraveoCommands;
             _ifnTraveoData = ifnTraveoData;
-            _talvenorAlgoFlag = TalvenorAlgoFlag;
+            _talvenorAlgoFlag = talvenorAlgoFlag;
         }
 
         public void Run()
@@ -47,13 +47,13 @@ namespace AlgoIfnTraveo
 
             // The handshake returns 1 when the code did not start and any other nonzero value when
             // it did not answer. These two cases are reported apart.
-            uint miResult = _params.AlgoSwdDesignTraveo.HandshakeWithMbCodeAtStartup();
+            uint handshakeResult = _params.AlgoSwdDesignTraveo.HandshakeWithMbCodeAtStartup();
 
-            if (miResult == 1)
+            if (handshakeResult == 1)
             {
                 throw new ViperException(ErrorCodes.InitConSwdFail, " MB - ByteCode did not start up. ");
             }
-            else if (miResult != 0)
+            else if (handshakeResult != 0)
             {
                 throw new ViperException(ErrorCodes.InitConSwdFail, " MB - ByteCode did not react to handshake. ");
             }
@@ -71,7 +71,7 @@ namespace AlgoIfnTraveo
             //Read Silicon ID
             byte[] actSiliconId = { (byte)((_params.FamilyId & 0xFF00) >> 8), (byte)(_params.FamilyId & 0xFF), (byte)((_params.SiliconId & 0xFF00) >> 8), (byte)(_params.SiliconId & 0xFF) };
             uint errCode;   
-            uint startup_magic_pattern;
+            uint readStatus;
             BriteroPsoc6ErrorCode res = _ifnTraveoCommands.CheckSiliconID(_params, actSiliconId, _ifnTraveoData, out errCode);
             if (res != BriteroPsoc6ErrorCode.ERROR_OK)
             {
@@ -93,7 +93,7 @@ namespace AlgoIfnTraveo
                 throw new ViperException(ErrorCodes.InitConSwdFail, $" DUT{_params.DutId} -  Read Unique ID. Application level-1 error: {(BriteroPsoc6ErrorCode)level1Error}, Application level-2 error: {(BriteroPsoc6ErrorCode)level2Error}, Application level-3 error: {(BriteroPsoc6ErrorCode)level3Error}, Application level-4 error: {(BriteroPsoc6ErrorCode)level4Error}");
             }
 
-            startup_magic_pattern = _ifnTraveoCommands.ReadIO(_params, 0x40240000, out errCode, false);
+            readStatus = _ifnTraveoCommands.ReadIO(_params, 0x40240000, out errCode, false);
             // This prints errCode, the out value of ReadIO, and not its return value.
             Console.WriteLine(" Flash Configuration Register @ 0x40240000 = {0:X8}", errCode);
         }

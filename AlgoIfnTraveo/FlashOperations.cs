@@ -329,7 +329,7 @@ namespace AlgoIfnTraveo
         readonly System.Diagnostics.Stopwatch _timer;
 
         private SwdIfnTraveoParameters _params;
-        private AlgoIfnTraveoCommands _IfnTraveoCommands;
+        private AlgoIfnTraveoCommands _ifnTraveoCommands;
         private AlgoIfnTraveoData _ifnTraveoData;
 
         private IAlgoFpgaApi _api;
@@ -364,7 +364,7 @@ namespace AlgoIfnTraveo
             _api = api;
             _timer = new System.Diagnostics.Stopwatch();
             SliceSize = _params.SFlashRowSize;
-            _IfnTraveoCommands = _params.IfnTraveoCommands;
+            _ifnTraveoCommands = _params.IfnTraveoCommands;
         }
 
         public void BeginWrite(IMultiSlice slice)
@@ -391,7 +391,7 @@ namespace AlgoIfnTraveo
         public void BeginRange(IMemoryRegion region, long startSliceIndex)
         {
             /* call syscall to enable (set) the write enable bit */
-            BriteroPsoc6ErrorCode syscall_status = this._IfnTraveoCommands.EnableWrite(_params);
+            BriteroPsoc6ErrorCode syscall_status = this._ifnTraveoCommands.EnableWrite(_params);
             if (syscall_status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 throw new ViperException(ErrorCodes.FlashProgramFail, "Write: Failed to set Write Enable Bit");
@@ -401,7 +401,7 @@ namespace AlgoIfnTraveo
         public void EndRange(int[] rangeCrcs)
         {
             /* call syscall to disable (reset) the write enable bit */
-            BriteroPsoc6ErrorCode syscall_status = this._IfnTraveoCommands.DisableWrite(_params);
+            BriteroPsoc6ErrorCode syscall_status = this._ifnTraveoCommands.DisableWrite(_params);
 
             if (syscall_status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
@@ -500,8 +500,6 @@ namespace AlgoIfnTraveo
         public void BeginWrite(IMultiSlice slice)
         {
             BriteroPsoc6ErrorCode res = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
-
-            AlgoIfnTraveoHelper helper = new AlgoIfnTraveoHelper();
 
             uint offset = (uint)(slice.SliceOffset * SliceSize);
             uint row = 0;

@@ -79,7 +79,7 @@ namespace AlgoIfnTraveo
 
         private readonly System.Diagnostics.Stopwatch _timer;
         private SwdIfnTraveoParameters _params;
-        private AlgoIfnTraveoCommands _IfnTraveoCommands;
+        private AlgoIfnTraveoCommands _ifnTraveoCommands;
         private AlgoIfnTraveoData _ifnTraveoData;
         private IAlgoFpgaApi _api;
         public uint PosOffset;
@@ -93,7 +93,7 @@ namespace AlgoIfnTraveo
             _api = api;
             _timer = new System.Diagnostics.Stopwatch();
             SliceSize = _params.MainFlashRowSize;
-            _IfnTraveoCommands = _params.IfnTraveoCommands;
+            _ifnTraveoCommands = _params.IfnTraveoCommands;
             PosOffset = posOffset;
             NegOffset = negOffset;
         }
@@ -167,7 +167,7 @@ namespace AlgoIfnTraveo
         {
             // Write enable must be set before any slice in the range is programmed, and EndRange
             // clears it again.
-            var status = _IfnTraveoCommands.EnableWrite(_params);
+            var status = _ifnTraveoCommands.EnableWrite(_params);
             if (status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 throw new ViperException(ErrorCodes.NVM_PROGRAM_FAILED, "Write: Failed to set Write Enable Bit");
@@ -178,7 +178,7 @@ namespace AlgoIfnTraveo
         [ViperMethod(Label = "End Range")]
         public void EndRange(int[] rangeCrcs)
         {
-            var status = _IfnTraveoCommands.DisableWrite(_params);
+            var status = _ifnTraveoCommands.DisableWrite(_params);
             if (status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 throw new ViperException(ErrorCodes.NVM_PROGRAM_FAILED, "Write: Failed to reset Write Enable Bit");
@@ -293,7 +293,6 @@ namespace AlgoIfnTraveo
         public void BeginWrite(IMultiSlice slice)
         {
             var status = BriteroPsoc6ErrorCode.ERROR_OK;
-            var helper = new AlgoIfnTraveoHelper();
             var addr = (uint)slice.SliceOffset;
             // rowId and sysCallCode are never updated here, so the error message always shows 0
             // for both.
