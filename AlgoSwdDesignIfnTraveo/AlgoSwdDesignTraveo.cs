@@ -18,7 +18,7 @@ namespace AlgoSwdDesignIfnTraveo
         /// <summary>
         /// Passed to the MB on SWD init as the expected target ID.
         /// </summary>
-        public const uint CY_PSOC6_SILICON_ID = 0x6BA02477;
+        public const uint CY_PSOC6_SWD_ID = 0x6BA02477;
 
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace AlgoSwdDesignIfnTraveo
             SWD_RETRIES1 = 0xC,
             SWD_RETRIES2 = 0xD,
             SWD_UNEXPECTED_ID = 0xE,
-            SWD_VERIRY_FAIL = 0xF,
+            SWD_VERIFY_FAIL = 0xF,
             SWD_UNPROCESSED = 0xE000,
         }
 
@@ -128,8 +128,7 @@ namespace AlgoSwdDesignIfnTraveo
         /// </summary>
         public byte[] GetByteCode()
         {
-            byte[] retByteData = Properties.Resources.VSwdTraveo;
-            return retByteData;
+            return Properties.Resources.VSwdTraveo;
         }
 
 
@@ -187,8 +186,7 @@ namespace AlgoSwdDesignIfnTraveo
             // The parameters must be written before the command word, because the MB starts as
             // soon as the command is set.
             _api.MBWriteMemory(MbCommands.SWD_WRITE, MbRegister.MB_COMMAND_WORD);       // Start SWD Transaction in MB 
-            uint statusRegVal = WaitCommandExecution();
-            return statusRegVal;
+            return WaitCommandExecution();
 
         }
 
@@ -277,8 +275,8 @@ namespace AlgoSwdDesignIfnTraveo
 
             // The expected silicon ID goes to the MB with the init. A mismatch surfaces as
             // SWD_UNEXPECTED_ID, and the ID actually read is shown from MB_DEBUG_SWDID.
-            _api.MBWriteMemory((uint)CY_PSOC6_SILICON_ID, MbRegister.MB_PARAM_A);
-            _api.MBWriteMemory((uint)swdClockSpeed, MbRegister.MB_PARAM_B);
+            _api.MBWriteMemory(CY_PSOC6_SWD_ID, MbRegister.MB_PARAM_A);
+            _api.MBWriteMemory(swdClockSpeed, MbRegister.MB_PARAM_B);
 
             _api.MBWriteMemory(MbCommands.SWD_INIT_BRITERO_PSOC6, MbRegister.MB_COMMAND_WORD);       // Start SWD Transaction in MB 
             uint regVal = WaitCommandExecution();
@@ -365,12 +363,12 @@ namespace AlgoSwdDesignIfnTraveo
                 // 0x3000 and 0x3004 into buffer[offset..offset+7].
                 for (uint i = 0; i < length; i += 4)
                 {
-                    uint my = _api.MBReadMemory(0x3000 + i, false);                  // Start Address 0x3000 - Draw Data From Shared Memory 
+                    uint word = _api.MBReadMemory(0x3000 + i, false);                  // Start Address 0x3000 - Draw Data From Shared Memory 
                     // Little-endian unpack: 0x44332211 becomes bytes 11 22 33 44.
-                    buffer[offset + i] = ((byte)(my >> 0));
-                    buffer[offset + i + 1] = ((byte)(my >> 8));
-                    buffer[offset + i + 2] = ((byte)(my >> 16));
-                    buffer[offset + i + 3] = ((byte)(my >> 24));
+                    buffer[offset + i] = ((byte)(word >> 0));
+                    buffer[offset + i + 1] = ((byte)(word >> 8));
+                    buffer[offset + i + 2] = ((byte)(word >> 16));
+                    buffer[offset + i + 3] = ((byte)(word >> 24));
                 }
             }
 
@@ -393,7 +391,7 @@ namespace AlgoSwdDesignIfnTraveo
             
             // The status word is read once, right after the transfer, with no polling. The result
             // reflects the MB state at that moment.
-            this._api.StartReadDmaTransfer(data, (int)length);
+            _api.StartReadDmaTransfer(data, (int)length);
             
             uint regVal = _api.MBReadMemory(MbRegister.MB_STATUS_WORD);
             
@@ -427,9 +425,9 @@ namespace AlgoSwdDesignIfnTraveo
             }
             if (statusRegVal != (uint)BriteroPsoc6SwdErrorCode.SWD_OK)
             {
-                uint regValC = _api.MBReadMemory(MbRegister.MB_DEBUG_8, true);
-                uint regValD = _api.MBReadMemory(MbRegister.MB_DEBUG_Addr, true);
-                uint regValE = _api.MBReadMemory(MbRegister.MB_DEBUG_Data, true);
+                _api.MBReadMemory(MbRegister.MB_DEBUG_8, true);
+                _api.MBReadMemory(MbRegister.MB_DEBUG_Addr, true);
+                _api.MBReadMemory(MbRegister.MB_DEBUG_Data, true);
                 Logger.Info(" #### SWD Error Status = {0:X} on WriteIO: Address:0x{1:X8}, Data:0x{2:X8}  ", statusRegVal, addrPacket, dataPacket);
             }
 
@@ -456,11 +454,11 @@ namespace AlgoSwdDesignIfnTraveo
             // compare command is written.
             for (uint i = 0; i < length; i += 4)
             {
-                uint myByteData = buffer[offset + i];
-                myByteData += (uint)(buffer[offset + i + 1] << 8);
-                myByteData += (uint)(buffer[offset + i + 2] << 16);
-                myByteData += (uint)(buffer[offset + i + 3] << 24);
-                _api.MBWriteMemory(myByteData, (uint)(0x3000 + i));                  // Start Address 0x3000 - Source Data To Shared Memory 
+                uint word = buffer[offset + i];
+                word += (uint)(buffer[offset + i + 1] << 8);
+                word += (uint)(buffer[offset + i + 2] << 16);
+                word += (uint)(buffer[offset + i + 3] << 24);
+                _api.MBWriteMemory(word, (uint)(0x3000 + i));                  // Start Address 0x3000 - Source Data To Shared Memory 
             }
 
 
@@ -635,8 +633,7 @@ namespace AlgoSwdDesignIfnTraveo
         /// </summary>
         public uint GetCrc32ValueFromFpga()
         {
-            var crc32 = _api.MBReadMemory(MbRegister.MB_CRC_VALUE);
-            return crc32;
+            return _api.MBReadMemory(MbRegister.MB_CRC_VALUE);
         }
 
 
@@ -655,7 +652,7 @@ namespace AlgoSwdDesignIfnTraveo
             _api.MBWriteMemory(0x66345678, MbRegister.MB_DEBUG_6);
             _api.MBWriteMemory(0x77345678, MbRegister.MB_DEBUG_7);
 
-            bool PassFail = false;
+            bool failed = false;
             // Stays 1 if the MB never clears the command word, so that case is reported as a
             // failure instead of SWD_OK.
             uint statusRegVal = 1;
@@ -695,15 +692,15 @@ namespace AlgoSwdDesignIfnTraveo
                 _api.MBReadMemory(MbRegister.MB_DEBUG_Addr, true);
                 _api.MBReadMemory(MbRegister.MB_DEBUG_Data, true);
 
-                PassFail = true;
+                failed = true;
                 Logger.Info(" #### SWD Error Status on Call SROM API:{0:X}  ", statusRegVal);
             }
 
             // Read even when the call failed; the value is then whatever MB_DATA last held.
             pReadData32 = _api.MBReadMemory(MbRegister.MB_DATA);
 
-            // Non-bitwise OR on bools: the line is logged on failure or when debug is requested.
-            if (PassFail | debug)
+            // The line is logged on failure or when debug is requested.
+            if (failed || debug)
             {
                 Logger.Info(" Status:{0:X} - Send CMD:0x{1:X8} - Return Value:{2:X8} ", statusRegVal, callIdAndParams, pReadData32);
             }
