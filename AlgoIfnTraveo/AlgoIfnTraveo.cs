@@ -1,12 +1,9 @@
 using AlgoBase;
-using AlgoFoundation;
-using AlgoIfnTraveo;
 using AlgoPhy;
 using DataIO.Viper.DriverInterface.Driver;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Reflection;
 
 namespace AlgoIfnTraveo
 {

@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Text;
 using AlgoPhy;
 using System.Globalization;
 

@@ -1,4 +1,3 @@
-using AlgoSwd;
 using DataIO.Logger;
 using System;
 using System.Text;

@@ -2,7 +2,6 @@ using AlgoFoundation;
 using AlgoPhy;
 using DataIO.Logger;
 using DataIO.Viper.DriverInterface.Driver;
-using System;
 using System.Collections.ObjectModel;
 
 namespace AlgoIfnTraveo

@@ -4,11 +4,6 @@ using System.Diagnostics;
 
 using Newtonsoft.Json;
 
-using DataIO;
-using DataIO.Viper.DriverInterface.Driver;
-
-using ViperExceptions;
-
 namespace AlgoIfnTraveo
 {
     [Serializable]

@@ -1,12 +1,8 @@
 using System;
 
-using AlgoBase;
-
 using AlgoFoundation;
 
 using AlgoPhy;
-
-using AlgoSwd;
 
 using DataIO.Viper.DriverInterface.Driver;
 

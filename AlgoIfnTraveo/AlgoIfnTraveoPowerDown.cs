@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using AlgoPhy;
-using DataIO.Logger;
 using DataIO.Viper.DriverInterface.Driver;
 
 namespace AlgoIfnTraveo;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using AlgoBase;
-using AlgoFoundation;
 using AlgoPhy;
 using AlgoSwdDesignIfnTraveo;
 using DataIO.Viper.DriverInterface.Driver;

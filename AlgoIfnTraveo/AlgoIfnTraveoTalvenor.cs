@@ -1,12 +1,8 @@
 using AlgoBase;
-using AlgoFoundation;
 using AlgoPhy;
-using AlgoSwd;
-using AlgoSwdDesignIfnTraveo;
 using Newtonsoft.Json;
 using DataIO.Viper.DriverInterface.Driver;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,7 +1,3 @@
-using AlgoBase;
-using AlgoFoundation;
-using DataIO.Viper.DriverInterface.Driver;
-
 namespace AlgoIfnTraveo;
 
 /// <summary>

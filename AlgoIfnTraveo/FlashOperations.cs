@@ -2,15 +2,11 @@ namespace AlgoIfnTraveo
 {
     using System;
 
-    using AlgoBase;
-
     using AlgoFoundation;
 
     using AlgoPhy;
 
     using AlgoSwd;
-
-    using AlgoSwdDesignIfnTraveo;
 
     using DataIO.Logger;
     using DataIO.Viper.DriverInterface.Driver;

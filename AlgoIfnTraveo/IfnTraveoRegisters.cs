@@ -1,7 +1,5 @@
 namespace AlgoIfnTraveo
 {
-    using AlgoPhy;
-
     /// <summary>
     /// These are register addresses used for flash control. The comments beside them name each
     /// register.

@@ -4,7 +4,6 @@ using AlgoSwd;
 using DataIO.Logger;
 using DataIO.Viper.DriverBase.Driver;
 using DataIO.Viper.DriverInterface.Driver;
-using System;
 using System.Collections.Generic;
 using AlgoPhy;
 

@@ -1,6 +1,5 @@
 using System;
 
-using AlgoBase;
 using AlgoPhy;
 using DataIO.Logger;
 using System.Threading;
