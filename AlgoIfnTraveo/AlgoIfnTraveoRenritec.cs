@@ -277,7 +277,7 @@ public class AlgoIfnTraveoRenritec : AlgoIfnTraveo, IDriverOperationQueue
             this.IfnTraveoData, this.IfnTraveoCommands);
     }
 
-    #region AlgoSwdIfnTraveoB1 members
+    #region Methods
 
     public override bool Validate(ref Collection<DriverValidationError> errors)
     {
@@ -365,7 +365,7 @@ public class AlgoIfnTraveoRenritec : AlgoIfnTraveo, IDriverOperationQueue
     /// Any other flow type, or any other job process, gives an empty queue or one holding only the
     /// silicon ID check.
     /// </summary>
-    public Queue<DriverOperation>  ConstructOperationQueue(ExecutionFlowType type, int[] enabledRegions)
+    public new Queue<DriverOperation> ConstructOperationQueue(ExecutionFlowType type, int[] enabledRegions)
     {
         Queue<DriverOperation> operations = new Queue<DriverOperation>();
             // 0xFF, set by Put("algo_read") until the next Validate, takes the place of JobProcessEnum.

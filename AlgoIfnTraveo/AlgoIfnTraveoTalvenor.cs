@@ -91,7 +91,7 @@ SFlash:
 
  
         [MemoryRegion("Traveo II")]
-        public new SFlashOperation Sflash { get; set; }
+        public SFlashOperation Sflash { get; set; }
 
         public override void Init()
         {
@@ -264,7 +264,7 @@ SFlash:
         /// <param name="type">Execution flow type, <see cref="ExecutionFlowType"/></param>
         /// <param name="enabledRegions"></param>
         /// <returns>A queue of driver operations</returns>
-        public Queue<DriverOperation> ConstructOperationQueue(ExecutionFlowType type, int[] enabledRegions)
+        public new Queue<DriverOperation> ConstructOperationQueue(ExecutionFlowType type, int[] enabledRegions)
         {
             Queue<DriverOperation> queue = new Queue<DriverOperation>();
 
