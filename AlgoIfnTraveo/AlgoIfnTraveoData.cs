@@ -61,12 +61,12 @@ namespace AlgoIfnTraveo
         /// <summary>
         /// Initialize global script variables
         /// </summary>
-        public void Init(uint memBaseIpc, uint addrVtBase, uint addrIpcIntrStruct, uint offsetIcpStuctLockStatus,
+        public void Init(uint memBaseIpc, uint addrVtBase, uint addrIpcIntrStruct, uint offsetIpcStructLockStatus,
             uint defaultSramScratchAddr, uint ipcId)
         {
             AddressMemBaseIpc = memBaseIpc;
             AddressIpcIntrStruct = addrIpcIntrStruct;
-            OffsetIpcStructLockStatus = offsetIcpStuctLockStatus;
+            OffsetIpcStructLockStatus = offsetIpcStructLockStatus;
             IpcId = ipcId;
 
             // 0xFFFF marks the script device context as not yet set.
@@ -122,13 +122,13 @@ namespace AlgoIfnTraveo
             if (buffer == null)
                 return null;
 
-            StringBuilder Sb = new StringBuilder();
-            foreach (byte bytes in buffer)
+            StringBuilder sb = new StringBuilder();
+            foreach (byte value in buffer)
             {
-                Sb.Append(prefix ? $" {bytes:X2}" : $"{bytes:X2}");
+                sb.Append(prefix ? $" {value:X2}" : $"{value:X2}");
             }
 
-            return Sb.ToString();
+            return sb.ToString();
         }
 
         /// <summary>
@@ -136,17 +136,17 @@ namespace AlgoIfnTraveo
         /// </summary>
         public void WriteBufferToLogFile(string startText, byte[] buffer)
         {
-            StringBuilder Sb = new StringBuilder();
-            Sb.Append(startText);
+            StringBuilder sb = new StringBuilder();
+            sb.Append(startText);
 
             if (buffer != null)
             {
-                foreach (byte bytes in buffer)
+                foreach (byte value in buffer)
                 {
-                    Sb.Append($"{bytes:X2} ");
+                    sb.Append($"{value:X2} ");
                 }
             }
-            Logger.Info(Sb.ToString());
+            Logger.Info(sb.ToString());
         }
 
         /// <summary>
@@ -155,22 +155,22 @@ namespace AlgoIfnTraveo
         /// </summary>
         public void WriteStringToLogFile(string startText, string data)
         {
-            StringBuilder Sb = new StringBuilder();
-            Sb.Append(startText);
-            Logger.Info(Sb.ToString());
+            StringBuilder sb = new StringBuilder();
+            sb.Append(startText);
+            Logger.Info(sb.ToString());
 
-            Sb.Clear();
+            sb.Clear();
             int cnt = 0;
             if (data != null)
             {
-                foreach (char bytes in data)
+                foreach (char c in data)
                 {
-                    Sb.Append(bytes);
+                    sb.Append(c);
                     cnt++;
                     if (cnt == 128)
                     {
-                        Logger.Info(Sb.ToString());
-                        Sb.Clear();
+                        Logger.Info(sb.ToString());
+                        sb.Clear();
                         cnt = 0;
                     }
                 }
@@ -178,7 +178,7 @@ namespace AlgoIfnTraveo
             // Writes any remainder shorter than 128 characters. A null or empty string logs only
             // the header.
             if (cnt != 0)
-                Logger.Info(Sb.ToString());
+                Logger.Info(sb.ToString());
         }
     }
 }
