@@ -44,7 +44,7 @@ namespace TraveoFlash.Tests
         }
     }
 
-    /// <summary>AlgoIfnTraveoCommands and the MB client on the device stand-in (jobs 5, 15-18, 20-22).</summary>
+    /// <summary>AlgoIfnTraveoCommands and the MB client on the device stand-in.</summary>
     public class CommandTests
     {
         [Fact]

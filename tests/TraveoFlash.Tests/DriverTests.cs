@@ -12,7 +12,7 @@ using Xunit;
 
 namespace TraveoFlash.Tests
 {
-    /// <summary>Init, Validate, queues and Put of the three drivers, as a host uses them (jobs 3, 12, 14).</summary>
+    /// <summary>Init, Validate, queues and Put of the three drivers, as a host uses them.</summary>
     public class DriverTests
     {
         internal static T NewDriver<T>(VhdlMB3_V03Api device = null) where T : AlgoIfnTraveo.AlgoIfnTraveo, new()
@@ -120,7 +120,7 @@ namespace TraveoFlash.Tests
         }
     }
 
-    /// <summary>Layered result codes and their split by the threshold masks (job 20).</summary>
+    /// <summary>Layered result codes and their split by the threshold masks.</summary>
     public class ErrorCodeTests
     {
         private static readonly uint[] Masks = { (uint)BriteroPsoc6ErrorCodesThreshold.L1, (uint)BriteroPsoc6ErrorCodesThreshold.L2,

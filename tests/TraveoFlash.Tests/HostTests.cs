@@ -13,7 +13,7 @@ using Xunit;
 
 namespace TraveoFlash.Tests
 {
-    /// <summary>The drivers' flows run by the example's host part on the device stand-in (jobs 2, 4, 6-13).</summary>
+    /// <summary>The drivers' flows run by the example's host part on the device stand-in.</summary>
     public class HostTests
     {
         private static byte[] Bytes(int length, int seed) => Enumerable.Range(0, length).Select(i => (byte)(i * 31 + seed)).ToArray();
