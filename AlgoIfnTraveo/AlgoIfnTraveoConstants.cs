@@ -28,7 +28,7 @@ namespace AlgoIfnTraveo
         // SROM API defines 
         public const uint MXS40_SROMAPI_PROGRAMROW_CODE = 0x06000100U;
         public const uint MXS40_SROMAPI_WRITEROW_CODE = 0x05000100U;
-        public const uint MXS40_SROMAPI_SILID_CODE = 0x000000001U;
+        public const uint MXS40_SROMAPI_SILID_CODE = 0x00000001U;
         public const uint MXS40_SROMAPI_ERASEALL_CODE = 0x0A000001U;
         public const uint MXS40_SROMAPI_ERASESECTOR_CODE = 0x14000100U; // for use on PSoC6(transparent)
         public const uint MXS40_SROMAPI_ERASEROW_CODE = 0x1C000100U;     // for use on PXP 

@@ -200,7 +200,7 @@ public class AlgoIfnTraveoRenritec : AlgoIfnTraveo, IDriverOperationQueue
         // Region index 0, the large sectors. Its row count is the bank size divided by the row
         // size.
         this.FlashBankLargeA = new MainFlashOperation("Main FLASH - Large Sectors",
-            0x10000000, MainFlashLargeSize / this.SwdIfnTraveoParameters.MainFlashRowSize,
+            this.SwdIfnTraveoParameters.MainFlashStartAddress, MainFlashLargeSize / this.SwdIfnTraveoParameters.MainFlashRowSize,
             this.SwdIfnTraveoParameters.MainFlashRowSize, mainFlashAdditionalData, this.FpgaApiMb3V03,
             this.SwdIfnTraveoParameters, this.IfnTraveoData);
         this.MemoryRegions.Add(this.FlashBankLargeA);
@@ -208,7 +208,7 @@ public class AlgoIfnTraveoRenritec : AlgoIfnTraveo, IDriverOperationQueue
         // Region index 1, the small sectors. Like index 0, it is switched between banks by the Put
         // commands in AlgoSetBankA and AlgoSetBankB.
         this.FlashBankSmallA = new MainFlashOperation("Main FLASH - Small Sectors",
-            (0x10000000 + MainFlashSmallSectorOffset),
+            (this.SwdIfnTraveoParameters.MainFlashStartAddress + MainFlashSmallSectorOffset),
             MainFlashSmallSize / this.SwdIfnTraveoParameters.MainFlashRowSize,
             this.SwdIfnTraveoParameters.MainFlashRowSize, mainFlashAdditionalData, this.FpgaApiMb3V03,
             this.SwdIfnTraveoParameters, this.IfnTraveoData);
