@@ -463,12 +463,7 @@ namespace AlgoIfnTraveo
             // The blank pattern is sized to one page, so the page size has to fit in an int array
             // length.
             buffer = new byte[_pageSize];
-            int i = 0;
-            foreach (var b in buffer)
-            {
-                buffer[i] = 0xFF;
-                i++;
-            }
+            Array.Fill(buffer, (byte)0xFF);
         }
 
         public bool Optional => true;
